@@ -1,4 +1,3 @@
-using Annotator.Lib;
 using System.Collections.Generic;
 
 namespace HelpViewer.Lib
