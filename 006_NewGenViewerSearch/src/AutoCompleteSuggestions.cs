@@ -15,7 +15,7 @@ namespace NewGenViewer.Search
 
 		public AutoCompleteSuggestions(string autoCompleteLocation)
 		{
-			autoCompleteIndex = new AutoCompleteIndex(autoCompleteLocation, Version.LUCENE_30);
+			autoCompleteIndex = new AutoCompleteIndex(autoCompleteLocation, LuceneVersion.LUCENE_30);
 		}
 
 		public List<string> getSimilarWords(string term, int count)

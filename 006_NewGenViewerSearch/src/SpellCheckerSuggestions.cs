@@ -11,7 +11,7 @@ namespace NewGenViewer.Search
 
 		public SpellCheckerSuggestions(string spellCheckerLocation)
 		{
-			spellChecker = new SpellCheckerIndex(spellCheckerLocation, Version.LUCENE_30);
+			spellChecker = new SpellCheckerIndex(spellCheckerLocation, LuceneVersion.LUCENE_30);
 		}
 
 		/// <summary>

@@ -2,11 +2,12 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Lucene.Net.Analysis;
+using Lucene.Net.Analysis.Miscellaneous;
 using Lucene.Net.Documents;
 using Lucene.Net.Search;
 using Lucene.Net.Util;
 using Lucene.Net.Analysis.Standard;
-using Lucene.Net.QueryParsers;
+using Lucene.Net.QueryParsers.Classic;
 using Lucene.Net.Index;
 using LuceneIndex;
 using System.Text.RegularExpressions;
@@ -23,7 +24,7 @@ namespace HelpViewer.LuceneIndex
     {
         #region Member Variables
         private string helpContentRootDirectory;
-        private Lucene.Net.Util.Version luceneVersion = Lucene.Net.Util.Version.LUCENE_30;
+        private LuceneVersion luceneVersion = LuceneVersion.LUCENE_30;
         /// <summary>
         /// Character class of query syntax characters. If the raw search term contains any of them,
         /// the special-character analyzer is chosen and each occurrence in the term is
@@ -48,16 +49,18 @@ namespace HelpViewer.LuceneIndex
         /// </summary>
         protected override Analyzer GetIndexAnalzyer()
         {
-            PerFieldAnalyzerWrapper wrapper = new PerFieldAnalyzerWrapper(new StandardAnalyzer(luceneVersion));
-            wrapper.AddAnalyzer("Content", new CaseSensitiveAnalyzer(luceneVersion));
-            wrapper.AddAnalyzer("ContentCI", new BasicAnalyzer(luceneVersion));
-            wrapper.AddAnalyzer("ContentCISC", new SpecialCharacterAnalyzer(luceneVersion));
-            wrapper.AddAnalyzer("ContentSC", new SpecialCharacterAnalyzer(luceneVersion));
+            PerFieldAnalyzerWrapper wrapper = new PerFieldAnalyzerWrapper(new StandardAnalyzer(luceneVersion), new Dictionary<string, Analyzer>
+            {
+                { "Content", new CaseSensitiveAnalyzer(luceneVersion) },
+                { "ContentCI", new BasicAnalyzer(luceneVersion) },
+                { "ContentCISC", new SpecialCharacterAnalyzer(luceneVersion) },
+                { "ContentSC", new SpecialCharacterAnalyzer(luceneVersion) },
 
-            wrapper.AddAnalyzer("Title", new CaseSensitiveAnalyzer(luceneVersion));
-            wrapper.AddAnalyzer("TitleCI", new BasicAnalyzer(luceneVersion));
-            wrapper.AddAnalyzer("TitleCISC", new SpecialCharacterAnalyzer(luceneVersion));
-            wrapper.AddAnalyzer("TitleSC", new SpecialCharacterAnalyzer(luceneVersion));
+                { "Title", new CaseSensitiveAnalyzer(luceneVersion) },
+                { "TitleCI", new BasicAnalyzer(luceneVersion) },
+                { "TitleCISC", new SpecialCharacterAnalyzer(luceneVersion) },
+                { "TitleSC", new SpecialCharacterAnalyzer(luceneVersion) }
+            });
 
             return wrapper;
         }
@@ -169,6 +172,19 @@ namespace HelpViewer.LuceneIndex
             }
         }
 
+        /// <summary>
+        /// Content and Title, or Title alone, in the variant that GetSearchAnalyzer's choice was
+        /// indexed for: SC/CISC when the term holds escape characters, else the case-sensitive or
+        /// CI field.
+        /// </summary>
+        protected override string[] GetSearchFields(string searchTerm, HelpViewerSearchAttributes searchAttributes)
+        {
+            string suffix = Regex.IsMatch(searchTerm, escapeChars)
+                ? (searchAttributes.CaseSensitive ? "SC" : "CISC")
+                : (searchAttributes.CaseSensitive ? "" : "CI");
+            return searchAttributes.TitlesOnly ? new[] { "Title" + suffix } : new[] { "Content" + suffix, "Title" + suffix };
+        }
+
         protected override Query GetQuery(string searchTerm, Analyzer analyzer, HelpViewerSearchAttributes searchAttributes)
         {
             var fields = GetSearchFields(searchTerm, searchAttributes);
@@ -184,7 +200,7 @@ namespace HelpViewer.LuceneIndex
                 qp = new MultiFieldQueryParser(luceneVersion, fields, analyzer);
 
             // With AND as the default operator, every unmarked term is required.
-            qp.DefaultOperator = QueryParser.Operator.AND;
+            qp.DefaultOperator = Operator.AND;
 
             if (searchAttributes.CaseSensitive)
             {

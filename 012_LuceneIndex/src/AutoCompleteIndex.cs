@@ -17,12 +17,12 @@ namespace LuceneIndex
     /// </summary>
     public class AutoCompleteIndex : Index
     {
-        private Lucene.Net.Util.Version luceneVersion;
+        private LuceneVersion luceneVersion;
         private readonly string SOURCE_TERM = "SOURCE";
         private readonly string GRAMMED_WORDS = "WORDS";
         private readonly string COUNT = "COUNT";
 
-        public AutoCompleteIndex(string indexDirectory, Lucene.Net.Util.Version version)
+        public AutoCompleteIndex(string indexDirectory, LuceneVersion version)
         {
             IndexDirectory = indexDirectory;
             luceneVersion = version;
@@ -44,7 +44,7 @@ namespace LuceneIndex
 
             using (FSDirectory sourceIndex = FSDirectory.Open(directoryToIndex))
             {
-                using (IndexReader reader = IndexReader.Open(sourceIndex, true))
+                using (IndexReader reader = DirectoryReader.Open(sourceIndex))
                 {
                     using (FSDirectory indexDirectory = FSDirectory.Open(IndexDirectory))
                     {
@@ -53,9 +53,9 @@ namespace LuceneIndex
                             // create=true replaces any existing suggestion index. A merge factor
                             // of 300 defers merges during the bulk load; Optimize below then
                             // merges everything into one segment.
-                            using (var writer = new IndexWriter(indexDirectory, analyzer, true, IndexWriter.MaxFieldLength.LIMITED) { MergeFactor = 300 })
+                            using (var writer = new IndexWriter(indexDirectory, new IndexWriterConfig(LuceneVersion.LUCENE_48, analyzer) { OpenMode = OpenMode.CREATE, MergePolicy = new LogByteSizeMergePolicy { MergeFactor = 300 } }))
                             {
-                                writer.SetRAMBufferSizeMB(maxRamMB);
+                                writer.Config.RAMBufferSizeMB = maxRamMB;
                                 // Yields each distinct term of fieldToIndex in the source index
                                 // once.
                                 var dictionary = new LuceneDictionary(reader, fieldToIndex);
@@ -80,7 +80,7 @@ namespace LuceneIndex
                                     }
                                 }
 
-                                writer.Optimize();
+                                writer.ForceMerge(1);
                                 writer.Dispose();
                             }
                             
@@ -110,22 +110,18 @@ namespace LuceneIndex
             string[] terms;
             using (FSDirectory directory = FSDirectory.Open(IndexDirectory))
             {
-                using (var searcher = new IndexSearcher(directory, true))
+                using (IndexReader reader = DirectoryReader.Open(directory))
                 {
-                    using (IndexReader reader = IndexReader.Open(directory, true))
-                    {
-                        // A plain TermQuery is enough because every prefix is an indexed term,
-                        // e.g. "sea" matches the WORDS entry for "search". Input over 20
-                        // characters matches nothing.
-                        var query = new TermQuery(new Term(GRAMMED_WORDS, term.ToLower()));
-                        var orderBy = new Sort(new SortField(COUNT, SortField.SCORE));
-                        var topFilterResults = searcher.Search(query, null, maxResults, orderBy);
+                    var searcher = new IndexSearcher(reader);
+                    // A plain TermQuery is enough because every prefix is an indexed term,
+                    // e.g. "sea" matches the WORDS entry for "search". Input over 20
+                    // characters matches nothing.
+                    var query = new TermQuery(new Term(GRAMMED_WORDS, term.ToLower()));
+                    var orderBy = new Sort(new SortField(COUNT, SortFieldType.SCORE));
+                    var topFilterResults = searcher.Search(query, null, maxResults, orderBy);
 
-                        terms = topFilterResults.ScoreDocs.Select(doc => reader.Document(doc.Doc).Get(SOURCE_TERM)).ToArray();
-                        reader.Dispose();
-                    }
-
-                    searcher.Dispose();
+                    terms = topFilterResults.ScoreDocs.Select(doc => reader.Document(doc.Doc).Get(SOURCE_TERM)).ToArray();
+                    reader.Dispose();
                 }
 
                 directory.Dispose();
@@ -147,13 +143,13 @@ namespace LuceneIndex
                 {
                     using (var analyzer = new AutoCompleteAnalyzer(luceneVersion))
                     {
-                        using (var writer = new IndexWriter(directory, analyzer, null, IndexWriter.MaxFieldLength.LIMITED) { MergeFactor = 300 })
+                        using (var writer = new IndexWriter(directory, new IndexWriterConfig(LuceneVersion.LUCENE_48, analyzer) { MergePolicy = new LogByteSizeMergePolicy { MergeFactor = 300 } }))
                         {
                             writer.DeleteAll();
                             writer.Dispose();
                         }
 
-                        analyzer.Close();
+                        analyzer.Dispose();
                     }
 
                     directory.Dispose();

@@ -6,6 +6,7 @@ using Lucene.Net.Search;
 using Lucene.Net.Search.Highlight;
 using Lucene.Net.Search.Spans;
 using Lucene.Net.Store;
+using Lucene.Net.Util;
 using LuceneIndex.Analyzers;
 using System;
 using System.Collections.Generic;
@@ -132,10 +133,10 @@ namespace LuceneIndex
                 {
                     // Creates the index if it is missing, otherwise appends, and holds the
                     // directory's write lock until disposed.
-                    using (var writer = new IndexWriter(directory, analyzer, IndexWriter.MaxFieldLength.UNLIMITED))
+                    using (var writer = new IndexWriter(directory, new IndexWriterConfig(LuceneVersion.LUCENE_48, analyzer)))
                     {
                         // Buffered documents are flushed to disk each time maxRamMB is reached.
-                        writer.SetRAMBufferSizeMB(maxRamMB);
+                        writer.Config.RAMBufferSizeMB = maxRamMB;
                         //Delete the existing content, which gets the record id so we can check where the content is updated
                         //then add the content as a new record.
                         foreach (var item in items)
@@ -179,17 +180,16 @@ namespace LuceneIndex
             List<Document> docs = new List<Document>();
             using (FSDirectory directory = FSDirectory.Open(IndexDirectory))
             {
-                using (var searcher = new IndexSearcher(directory, true))
+                using (IndexReader reader = DirectoryReader.Open(directory))
                 {
-                    using (IndexReader reader = IndexReader.Open(directory, true))
+                    var searcher = new IndexSearcher(reader);
+                    // Every document is loaded into memory before mapping, so memory use grows
+                    // with the index.
+                    IBits liveDocs = MultiFields.GetLiveDocs(reader);
+                    for (int doc = 0; doc < reader.MaxDoc; doc++)
                     {
-                        // Every document is loaded into memory before mapping, so memory use grows
-                        // with the index.
-                        TermDocs termDocs = reader.TermDocs();
-                        while (termDocs.Next())
-                        {
-                            docs.Add(searcher.Doc(termDocs.Doc));
-                        }
+                        if (liveDocs == null || liveDocs.Get(doc))
+                            docs.Add(searcher.Doc(doc));
                     }
                 }
             }
@@ -210,12 +210,12 @@ namespace LuceneIndex
                 {
                     using (Analyzer analyzer = GetIndexAnalzyer())
                     {
-                        using (var writer = new IndexWriter(directory, analyzer, IndexWriter.MaxFieldLength.UNLIMITED))
+                        using (var writer = new IndexWriter(directory, new IndexWriterConfig(LuceneVersion.LUCENE_48, analyzer)))
                         {
                             writer.DeleteAll();
                             writer.Dispose();
                         }
-                        analyzer.Close();
+                        analyzer.Dispose();
                     }
                     directory.Dispose();
                 }
@@ -239,10 +239,10 @@ namespace LuceneIndex
             {
                 using (Analyzer analyzer = GetIndexAnalzyer())
                 {
-                    using (var writer = new IndexWriter(directory, analyzer, IndexWriter.MaxFieldLength.UNLIMITED))
+                    using (var writer = new IndexWriter(directory, new IndexWriterConfig(LuceneVersion.LUCENE_48, analyzer)))
                     {
-                        writer.Optimize();
-                        analyzer.Close();
+                        writer.ForceMerge(1);
+                        analyzer.Dispose();
                         writer.Dispose();
                     }
                 }
@@ -275,31 +275,27 @@ namespace LuceneIndex
             // Create the searcher passing in our index directory
             using (FSDirectory indexDirectory = FSDirectory.Open(IndexDirectory))
             {
-                using (var searcher = new IndexSearcher(indexDirectory, true))
+                using (var reader = DirectoryReader.Open(indexDirectory))
                 {
+                    var searcher = new IndexSearcher(reader);
                     //Get the default search analyzer
                     using (Analyzer analyzer = GetSearchAnalyzer(searchTerm, searchAttributes))
                     {
-                        // Ensure that scoring works
-                        searcher.SetDefaultFieldSortScoring(true, false);
-
                         // The query comes from the subclass; hits are capped at MaxResultsReturned
                         // and ordered by relevance.
                         Query filter = GetQuery(searchTerm, analyzer, searchAttributes);
 
-                        //Search using the supplied query to get the lucene document records
-                        var hits = searcher.Search(filter, null, MaxResultsReturned, Sort.RELEVANCE).ScoreDocs;
+                        //Search using the supplied query to get the lucene document records; doDocScores
+                        //ensures that scoring works
+                        var hits = searcher.Search(filter, null, MaxResultsReturned, Sort.RELEVANCE, true, false).ScoreDocs;
 
                         // Results are built into a list here, while the searcher and analyzer are
                         // still open.
                         results = GetSearchResultsFromDocuments(hits, searcher, searchTerm, searchAttributes, GetTerms(searchTerm, searchAttributes), analyzer, useHits);
 
                         //Dispose of references
-                        analyzer.Close();
                         analyzer.Dispose();
                     }
-
-                    searcher.Dispose();
                 }
             }
 
@@ -368,7 +364,7 @@ namespace LuceneIndex
             int hits = 0;
             using (FSDirectory directory = FSDirectory.Open(IndexDirectory))
             {
-                using (IndexReader reader = IndexReader.Open(directory, true))
+                using (IndexReader reader = DirectoryReader.Open(directory))
                 {
                     //loop over each term the user entered searching for hits
                     foreach (var term in terms)
@@ -400,7 +396,11 @@ namespace LuceneIndex
                                 // Only terms in this document's term vector for the field are
                                 // found, e.g. "rut" and "ruthless"; a field without term vectors
                                 // yields none.
-                                reader.GetTermFreqVector(doc, searchField, wildCardMapper);
+                                var termsEnum = reader.GetTermVector(doc, searchField)?.GetEnumerator();
+                                while (termsEnum != null && termsEnum.MoveNext())
+                                {
+                                    wildCardMapper.Map(termsEnum.Term.Utf8ToString(), (int)termsEnum.TotalTermFreq, null, null);
+                                }
                                 termsForHighlight = wildCardMapper.FoundTerms.ToArray();
                             }
 
@@ -433,15 +433,18 @@ namespace LuceneIndex
                                         // Spans run over the whole index, so only matches in doc
                                         // are counted, one hit per phrase occurrence. A failing
                                         // span query adds nothing.
-                                        var spans = snq.GetSpans(reader);
-
-                                        while (spans.Next())
+                                        foreach (var leaf in reader.Leaves)
                                         {
-                                            if (spans.Doc() == doc)
+                                            var spans = snq.GetSpans(leaf, leaf.AtomicReader.LiveDocs, new Dictionary<Term, TermContext>());
+
+                                            while (spans.MoveNext())
                                             {
-                                                hits++;
-                                                if (!FoundTerms.Contains(termForHighlight))
-                                                    FoundTerms.Add(termForHighlight);
+                                                if (spans.Doc + leaf.DocBase == doc)
+                                                {
+                                                    hits++;
+                                                    if (!FoundTerms.Contains(termForHighlight))
+                                                        FoundTerms.Add(termForHighlight);
+                                                }
                                             }
                                         }
                                     }
@@ -455,8 +458,6 @@ namespace LuceneIndex
                                     //Trigger an indication that we should not continue looking for multiple instances of this term in this particular field.
                                     enough = true;
 
-                                    var termDocs = reader.TermDocs();
-                                    try
                                     {
                                         //replace any characters in the search term that might be a lucene query operator.
                                         //this splits them on a space - there may be a better way to do this.
@@ -468,22 +469,16 @@ namespace LuceneIndex
 
                                         // Exact lookup against the indexed form of the term; a
                                         // match adds its full in-field frequency to hits.
-                                        termDocs.Seek(new Term(searchField, searchHighlightTermStripped));
+                                        var termDocs = MultiFields.GetTermDocsEnum(reader, MultiFields.GetLiveDocs(reader), searchField, new BytesRef(searchHighlightTermStripped));
 
-                                        //We have a match on this particular search term.
-                                        if (termDocs.SkipTo(doc) && termDocs.Freq > 0)
+                                        //We have a match on this particular search term in this document.
+                                        if (termDocs != null && termDocs.Advance(doc) == doc && termDocs.Freq > 0)
                                         {
                                             //We are looking for the document with the ID that matches the designated current document, increment the total hits
                                             hits += termDocs.Freq;
                                             if (!FoundTerms.Contains(termForHighlight))
                                             FoundTerms.Add(termForHighlight);
                                         }
-                                    }
-                                    finally
-                                    {
-                                        // Disposed in finally so the enumerator is released even
-                                        // if the lookup throws.
-                                        termDocs.Dispose();
                                     }
                                 }
                             }
@@ -532,11 +527,11 @@ namespace LuceneIndex
 
             using (FSDirectory directory = FSDirectory.Open(IndexDirectory))
             {
-                using (IndexReader reader = IndexReader.Open(directory, true))
+                using (IndexReader reader = DirectoryReader.Open(directory))
                 {
                     // Offsets come from analysing content but are applied to mixedCaseContent, so
                     // both must hold the same text at the same character positions.
-                    var tokenStream = analyzer.TokenStream("", new StringReader(content));
+                    var tokenStream = analyzer.GetTokenStream("", new StringReader(content));
                     var bestFrag = highlighter.GetBestFragment(tokenStream, mixedCaseContent);
 
                     //highlighter fails if there are no matches, so we just send the content back as a snippet
@@ -625,16 +620,16 @@ namespace LuceneIndex
             {
                 using (Analyzer analyzer = GetIndexAnalzyer())
                 {
-                    using (var writer = new IndexWriter(directory, analyzer, IndexWriter.MaxFieldLength.UNLIMITED))
+                    using (var writer = new IndexWriter(directory, new IndexWriterConfig(LuceneVersion.LUCENE_48, analyzer)))
                     {
-                        writer.SetRAMBufferSizeMB(maxRamMB);
+                        writer.Config.RAMBufferSizeMB = maxRamMB;
                         foreach (var directoryToMerge in indexDirectories)
                         {
                             using (FSDirectory dir = FSDirectory.Open(directoryToMerge))
                             {
                                 // Adds the source segments without a final optimise; call Optimize
                                 // afterwards to merge them.
-                                writer.AddIndexesNoOptimize(dir);
+                                writer.AddIndexes(dir);
                             }
                         }
                         

@@ -6,7 +6,7 @@ namespace LuceneIndex
     /// <summary>
     /// Collects the distinct terms that start with a prefix from one document's term vector.
     /// </summary>
-    public class LuceneTermVectorMapper : TermVectorMapper
+    public class LuceneTermVectorMapper
     {
         public int TotalHits { get; private set; }
         private string prefix;
@@ -24,22 +24,22 @@ namespace LuceneIndex
         /// <summary>
         /// Only term text is needed, so offsets and positions are not requested.
         /// </summary>
-        public override bool IsIgnoringOffsets
+        public bool IsIgnoringOffsets
         {
             get { return true; }
         }
 
-        public override bool IsIgnoringPositions
+        public bool IsIgnoringPositions
         {
             get { return true; }
         }
 
-        public override void SetExpectations(string field, int numTerms, bool storeOffsets, bool storePositions)
+        public void SetExpectations(string field, int numTerms, bool storeOffsets, bool storePositions)
         {
             currentField = field;
         }
 
-        public override void Map(string term, int frequency, TermVectorOffsetInfo[] offsets, int[] positions)
+        public void Map(string term, int frequency, int[] offsets, int[] positions)
         {
             //we pass in the wildStar term, ending the prefix on this so that we're
             //ensure that we're only searching for terms beginning with our preifx.

@@ -1,4 +1,6 @@
 using Lucene.Net.Analysis;
+using Lucene.Net.Analysis.Core;
+using Lucene.Net.Analysis.Miscellaneous;
 using Lucene.Net.Analysis.NGram;
 using Lucene.Net.Analysis.Standard;
 using Lucene.Net.Util;
@@ -12,7 +14,7 @@ namespace LuceneIndex.Analyzers
     /// </summary>
     public class AutoCompleteAnalyzer : Analyzer
     {
-        private Version luceneVersion;
+        private LuceneVersion luceneVersion;
         private string[] stopSet;
         public static readonly string[] DEFAULT_ENGLISH_STOP_WORDS = new string[] {
             "a", "an", "and", "are", "as", "at", "be", "but", "by",
@@ -21,29 +23,29 @@ namespace LuceneIndex.Analyzers
             "they", "this", "to", "was", "will", "with"
         };
 
-        public AutoCompleteAnalyzer(Version version) : this(version, DEFAULT_ENGLISH_STOP_WORDS)
+        public AutoCompleteAnalyzer(LuceneVersion version) : this(version, DEFAULT_ENGLISH_STOP_WORDS)
         {
         }
 
-        public AutoCompleteAnalyzer(Version version, string[] stopWords)
+        public AutoCompleteAnalyzer(LuceneVersion version, string[] stopWords)
         {
             luceneVersion = version;
             stopSet = stopWords;
         }
 
-        public override TokenStream TokenStream(string fieldName, TextReader reader)
+        protected override TokenStreamComponents CreateComponents(string fieldName, TextReader reader)
         {
-            TokenStream res = new StandardTokenizer(luceneVersion, reader);
-            res = new StandardFilter(res);
-            res = new LowerCaseFilter(res);
+            var source = new StandardTokenizer(luceneVersion, reader);
+            TokenStream res = new StandardFilter(luceneVersion, source);
+            res = new LowerCaseFilter(luceneVersion, res);
             res = new ASCIIFoldingFilter (res);
 			// Runs after lowercasing so "The" matches the lowercase stop list, and before
 			// n-gramming so stop words produce no prefixes.
-			res = new StopFilter (false, res, StopFilter.MakeStopSet(stopSet));
+			res = new StopFilter (luceneVersion, res, StopFilter.MakeStopSet(luceneVersion, stopSet));
 			// Emits prefixes of 1 to 20 characters, e.g. "search" gives "s", "se", ... "search";
 			// longer words stop at 20.
-			res = new EdgeNGramTokenFilter(res, Lucene.Net.Analysis.NGram.Side.FRONT, 1, 20);
-            return res;
+			res = new EdgeNGramTokenFilter(luceneVersion, res, EdgeNGramTokenFilter.Side.FRONT, 1, 20);
+            return new TokenStreamComponents(source, res);
         }
     }
 }

@@ -12,35 +12,19 @@ namespace LuceneIndex.Analyzers
         /// MyWhitespaceTokenizer.
         /// </summary>
         public static readonly char[] TOKEN_CHARS = MyWhitespaceTokenizer.TOKEN_CHARS;
-        private Version luceneVersion;
+        private LuceneVersion luceneVersion;
 
-        public BasicAnalyzer(Version version)
+        public BasicAnalyzer(LuceneVersion version)
         {
             luceneVersion = version;
         }
 
-        public override TokenStream TokenStream(string fieldName, TextReader reader)
-        {
-            return new MyWhitespaceTokenizer(reader);
-        }
-
         /// <summary>
-        /// Keeps one tokenizer per thread and resets it onto each new reader.
+        /// Analyzer keeps one set of components per thread and resets it onto each new reader.
         /// </summary>
-        public override TokenStream ReusableTokenStream(string fieldName, TextReader reader)
+        protected override TokenStreamComponents CreateComponents(string fieldName, TextReader reader)
         {
-            Tokenizer tokenizer = (Tokenizer)PreviousTokenStream;
-            if (tokenizer == null)
-            {
-                tokenizer = new MyWhitespaceTokenizer(reader);
-                PreviousTokenStream = tokenizer;
-            }
-            else
-            {
-                tokenizer.Reset(reader);
-            }
-
-            return tokenizer;
+            return new TokenStreamComponents(new MyWhitespaceTokenizer(reader));
         }
     }
 }

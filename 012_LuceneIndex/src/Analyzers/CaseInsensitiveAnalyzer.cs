@@ -1,4 +1,6 @@
 using Lucene.Net.Analysis;
+using Lucene.Net.Analysis.Core;
+using Lucene.Net.Analysis.Util;
 using Lucene.Net.Analysis.Standard;
 using Lucene.Net.Util;
 using System.Collections.Generic;
@@ -9,25 +11,21 @@ namespace LuceneIndex.Analyzers
     /// <summary>
     /// Lowercases tokens and, with an empty stop set, keeps every word.
     /// </summary>
-    public class CaseInsensitiveAnalyzer : StandardAnalyzer
+    public class CaseInsensitiveAnalyzer : Analyzer
     {
-        private Version luceneVersion;
-        public CaseInsensitiveAnalyzer(Version version) : base(version)
+        private LuceneVersion luceneVersion;
+        public CaseInsensitiveAnalyzer(LuceneVersion version)
         {
             luceneVersion = version;
         }
 
-        /// <summary>
-        /// Only TokenStream is overridden; ReusableTokenStream is still inherited from
-        /// StandardAnalyzer.
-        /// </summary>
-        public override TokenStream TokenStream(string fieldName, TextReader reader)
+        protected override TokenStreamComponents CreateComponents(string fieldName, TextReader reader)
         {
             StandardTokenizer tokenizer = new StandardTokenizer(luceneVersion, reader);
-            TokenStream filter = new StandardFilter(tokenizer);
-            filter = new LowerCaseFilter(filter);
-            var stream = new StopFilter(true, filter, new HashSet<string>(), true);
-            return stream;
+            TokenStream filter = new StandardFilter(luceneVersion, tokenizer);
+            filter = new LowerCaseFilter(luceneVersion, filter);
+            var stream = new StopFilter(luceneVersion, filter, new CharArraySet(luceneVersion, new HashSet<string>(), true));
+            return new TokenStreamComponents(tokenizer, stream);
         }
     }
 }

@@ -1,4 +1,6 @@
 using Lucene.Net.Analysis;
+using Lucene.Net.Analysis.Core;
+using Lucene.Net.Analysis.Util;
 using Lucene.Net.Analysis.Standard;
 using Lucene.Net.Util;
 using System.Collections.Generic;
@@ -11,20 +13,20 @@ namespace LuceneIndex.Analyzers
     /// </summary>
     public class CaseSensitiveAnalyzer : Analyzer
     {
-        private Version luceneVersion;
+        private LuceneVersion luceneVersion;
 
-        public CaseSensitiveAnalyzer(Version version)
+        public CaseSensitiveAnalyzer(LuceneVersion version)
         {
             luceneVersion = version;
         }
 
-        public override TokenStream TokenStream(string fieldName, TextReader reader)
+        protected override TokenStreamComponents CreateComponents(string fieldName, TextReader reader)
         {
             StandardTokenizer tokenizer = new StandardTokenizer(luceneVersion, reader);
-            TokenStream filter = new StandardFilter(tokenizer);
+            TokenStream filter = new StandardFilter(luceneVersion, tokenizer);
             // The stop set is empty, so no tokens are removed.
-            var stream = new StopFilter(true, filter, new HashSet<string>(), true);
-            return stream;
+            var stream = new StopFilter(luceneVersion, filter, new CharArraySet(luceneVersion, new HashSet<string>(), true));
+            return new TokenStreamComponents(tokenizer, stream);
         }
     }
 }

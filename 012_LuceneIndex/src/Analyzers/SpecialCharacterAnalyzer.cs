@@ -11,36 +11,20 @@ namespace LuceneIndex.Analyzers
     /// </summary>
     public class SpecialCharacterAnalyzer : Analyzer
     {
-        private Version luceneVersion;
+        private LuceneVersion luceneVersion;
 
-        public SpecialCharacterAnalyzer(Version version)
+        public SpecialCharacterAnalyzer(LuceneVersion version)
         {
             luceneVersion = version;
         }
 
-        public override TokenStream TokenStream(string fieldName, TextReader reader)
-        {
-            return new SpecialCharacterTokenizer(reader);
-        }
-
         /// <summary>
-        /// Keeps one tokenizer per thread and rebinds it to each new reader instead of allocating a
-        /// new one.
+        /// Analyzer keeps one tokenizer per thread and rebinds it to each new reader instead of
+        /// allocating a new one.
         /// </summary>
-        public override TokenStream ReusableTokenStream(string fieldName, TextReader reader)
+        protected override TokenStreamComponents CreateComponents(string fieldName, TextReader reader)
         {
-            Tokenizer tokenizer = (Tokenizer)PreviousTokenStream;
-            if (tokenizer == null)
-            {
-                tokenizer = new SpecialCharacterTokenizer(reader);
-                PreviousTokenStream = tokenizer;
-            }
-            else
-            {
-                tokenizer.Reset(reader);
-            }
-
-            return tokenizer;
+            return new TokenStreamComponents(new SpecialCharacterTokenizer(reader));
         }
     }
 }
