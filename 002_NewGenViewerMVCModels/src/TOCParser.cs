@@ -5,7 +5,7 @@ using System.IO;
 using System.Linq;
 using System.Xml;
 using System.Globalization;
-using ToolsMocks.Lib;
+using ToolsCommonLibrary;
 
 namespace NewGenViewerMVC.Models
 {

@@ -12,7 +12,6 @@ namespace NewGenViewerMVC.App
     using NewGenViewerMVC.Data;
 
     using ToolsCommonLibrary.Communication;
-    using ToolsCommonLibrary.FileManagement;
     using ToolsCommonLibrary.Logging;
     using System.IO;
     using HelpViewer.Lib;

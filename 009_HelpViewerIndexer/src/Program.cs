@@ -8,7 +8,7 @@ using HelpViewer.LuceneIndex;
 using Lucene.Net.Util;
 using NewGenViewerMVC.Models;
 using ToolsCommonLibrary.CommandLine;
-using ToolsMocks.Lib;
+using ToolsCommonLibrary;
 using LuceneIndex;
 
 namespace HelpViewer.Indexer

@@ -231,7 +231,7 @@ namespace ToolsCommonLibrary
             return false;
         }
 
-        private static string escapeLdapFilterValue(string value)
+        internal static string escapeLdapFilterValue(string value)
         {
             if (value == null)
                 return "";
@@ -256,7 +256,7 @@ namespace ToolsCommonLibrary
         /// Define Directory Entry
         /// </summary>
         /// <returns>DirectoryEntry</returns>
-        private static DirectoryEntry createDirectoryEntry()
+        internal static DirectoryEntry createDirectoryEntry()
         {
             // create and return new LDAP connection with desired settings 
             DirectoryEntry ldapConnection = new DirectoryEntry();

@@ -5,7 +5,7 @@ using System.Runtime.Serialization.Formatters;
 using System.Runtime.Serialization.Formatters.Soap;
 using System.Linq;
 using System.Collections.Generic;
-using ToolsMocks.Lib;
+using ToolsCommonLibrary;
 
 
 namespace NewGenViewerMVC.Models.Settings

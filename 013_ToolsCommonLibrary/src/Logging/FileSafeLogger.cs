@@ -61,7 +61,7 @@ namespace ToolsCommonLibrary.Logging
                         // FileShare.None is what serialises the processes. The file stays locked
                         // for the whole write, and any other open fails with IOException until it
                         // is released.
-                        fileStream = File.Open(filename, fileMode, FileAccess.ReadWrite, FileShare.None);
+                        fileStream = File.Open(filename, fileMode, FileAccess.Write, FileShare.None);
                     }
                     catch (IOException) // we expect when the file is in use that we'll get an IOException. No big deal, sleep a bit and try again.
                     {
