@@ -1,14 +1,14 @@
 namespace NewGenViewerMVC.Controls
 {
-    using Ansys.UI.Toolkit;
-    using Ansys.UI.Toolkit.Drawing;
+    using Melmedex.UI.Toolkit;
+    using Melmedex.UI.Toolkit.Drawing;
     using HelpViewer.Lib;
     using HelpViewer.ToolkitExtensions;
     using System;
     using System.Collections.Generic;
     using System.IO;
     using System.Linq;
-    using EventArgs = Ansys.UI.Toolkit.EventArgs;
+    using EventArgs = Melmedex.UI.Toolkit.EventArgs;
 
     /// <summary>
     /// Modal dialog listing current and imported annotations as top node, page node and annotation
@@ -66,7 +66,7 @@ namespace NewGenViewerMVC.Controls
             Text = HelpViewerControlStrings.ManageAnnotations;
             // The icon is loaded from the Graphics folder next to the executable; the file must
             // exist there when the dialog is built.
-            Icon = new Icon(GraphicsPath + "ANSYS_HELP.png");
+            Icon = new Icon(GraphicsPath + "MELMEDEX_HELP.png");
 
             TableLayoutPanel layout = new TableLayoutPanel();
             layout.CellPadding = new Padding(5, 5, 5, 5);

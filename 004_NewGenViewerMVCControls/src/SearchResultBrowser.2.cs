@@ -189,7 +189,7 @@ namespace NewGenViewerMVC.Controls
             int id = int.Parse(pageLocation);
             // An index past the end gives null here.
             SearchInfo searchResult = searchResults.Skip(id).Take(1).FirstOrDefault();
-            DataObject data = new DataObject();
+            Melmedex.UI.Toolkit.DataObject data = new Melmedex.UI.Toolkit.DataObject();
             data.SetText(searchResult.Path);
             Clipboard.SetDataObject(data);
         }
@@ -198,7 +198,7 @@ namespace NewGenViewerMVC.Controls
         {
             int id = int.Parse(pageLocation);
             SearchInfo searchResult = searchResults.Skip(id).Take(1).FirstOrDefault();
-            DataObject data = new DataObject();
+            Melmedex.UI.Toolkit.DataObject data = new Melmedex.UI.Toolkit.DataObject();
             // Paths under "help/" lose that 5-character prefix before being turned into a web
             // address. Any other path copies only the online documentation root.
             if (searchResult.Path.StartsWith("help/"))

@@ -331,7 +331,7 @@ namespace NewGenViewerMVC.Controls
             }
         }
 
-        public void SelectNodes(TreeNode[] treeNodes)
+        public void SelectNodes(params TreeNode[] treeNodes)
         {
             helpViewerTreeView.SelectNodes(treeNodes);
         }

@@ -919,7 +919,7 @@ namespace NewGenViewerMVC.Views.Controllers
                     List<string> hiddenSets = tocModel.BINDINGS[0].Children.Where(bind => GetHiddenSets().Contains(bind.Title)).Select(bind => bind.Title).ToList();
                     foreach (var binding in tocModel.BINDINGS[0].Children)
                     {
-                        if (hiddenSets.Contains(binding.Title) && binding.Visible != TreeViewBinding.Visibility.Hide)
+                        if (hiddenSets.Contains(binding.Title) && binding.Visible != TreeViewBinding.Visibility.Never)
                         {
 
                             bindings.Add(binding);

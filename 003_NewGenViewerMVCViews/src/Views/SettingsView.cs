@@ -6,7 +6,6 @@ using Melmedex.UI.Toolkit;
 using Drawing = Melmedex.UI.Toolkit.Drawing;
 using NewGenViewerMVC.Views.Controllers;
 using Melmedex.Utilities;
-using NewGenViewerMVC.Models.Entities;
 using Melmedex.UI.Toolkit.Base;
 
 

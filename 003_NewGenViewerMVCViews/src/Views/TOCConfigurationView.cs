@@ -180,7 +180,7 @@ namespace NewGenViewerMVC.Views.Views
                 // Mandatory topics never enter the visible list box. This means they can never be
                 // moved to the hidden list or returned by GetHiddenSets, and they are only named
                 // in the note.
-                if (item.Visible == TreeViewBinding.Visibility.Mandatory)
+                if (item.Visible == TreeViewBinding.Visibility.Always)
                 {
                     unfilteredList.Add(item.Title);
                 }

@@ -515,7 +515,7 @@ namespace NewGenViewerMVC.Views.Views
                 return;
             }
 
-            DataObject data = new DataObject();
+            Melmedex.UI.Toolkit.DataObject data = new Melmedex.UI.Toolkit.DataObject();
             data.SetText(binding.BindingID);
 
 
@@ -555,7 +555,7 @@ namespace NewGenViewerMVC.Views.Views
                 return;
             }
 
-            DataObject data = new DataObject();
+            Melmedex.UI.Toolkit.DataObject data = new Melmedex.UI.Toolkit.DataObject();
            
             // IDs that start with "help/" are turned into a web link without that 5-character
             // prefix. Any other ID copies the online documentation root.
@@ -684,7 +684,7 @@ namespace NewGenViewerMVC.Views.Views
             tocControl.RemoveNodeHighlighting();
             tocControl.HighlightBook(binding, DisciplineColorScheme.GetHighlightColor(discipline));
 
-            SetDisplayType(DisplayType.Contents);
+            SetDisplayType(DisplayType.HtmlPage);
             controller.AddHistoryPage(binding.BindingID);
             HtmlTabsModel model;
             TreeViewBinding prevBinding = null, nextBinding = null;
@@ -757,7 +757,7 @@ namespace NewGenViewerMVC.Views.Views
             {
                 bcControl.ClearBreadcrumb();
             }
-            SetDisplayType(DisplayType.Contents);
+            SetDisplayType(DisplayType.HtmlPage);
             btnBack.Enabled = false;
             btnForward.Enabled = false;
 
@@ -981,7 +981,7 @@ namespace NewGenViewerMVC.Views.Views
                 // An empty tab model has no current page, so nothing is shown for it.
                 if (tabModel.Count > 0)
                 {
-                    SetDisplayType(DisplayType.Contents);
+                    SetDisplayType(DisplayType.HtmlPage);
                     SetCurrentPage(tabModel.Current, false, false);
                 }
             }
