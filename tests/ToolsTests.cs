@@ -1,9 +1,13 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
+using System.Diagnostics;
+using System.Linq;
 using System.IO;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading;
+using System.Xml;
 using ToolsCommonLibrary;
 using ToolsCommonLibrary.CommandLine;
 using ToolsCommonLibrary.Communication;
@@ -92,6 +96,106 @@ namespace NewGenViewer.Tests
             }
             Assert.True(processor.ShutDown.WaitOne(5000));
             server.Stop();
+        }
+
+        [Fact]
+        public void FileSystemToolsImplListsAndOpensFiles()
+        {
+            IFileSystemTools fs = FileSystemToolsImpl.Instance;
+            Directory.CreateDirectory(Path.Combine(dir, "sub"));
+            File.WriteAllText(Path.Combine(dir, "sub", "a.txt"), "abc");
+            Assert.Equal(new[] { Path.Combine(dir, "sub") }, fs.DirectoryGetDirectories(dir, "*", SearchOption.TopDirectoryOnly));
+            Assert.True(fs.FileExists(Path.Combine(dir, "sub", "a.txt")));
+            Assert.False(fs.DirectoryExists(Path.Combine(dir, "none")));
+            using (var reader = new StreamReader(fs.OpenFile(Path.Combine(dir, "sub", "a.txt"), FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
+                Assert.Equal("abc", reader.ReadToEnd());
+        }
+
+        [Fact]
+        public void ConfigSettingsSavesAndLoads()
+        {
+            string app = "ToolsTests_" + Guid.NewGuid().ToString("N");
+            var settings = new ConfigSettings(app);
+            try
+            {
+                settings.SetString("Color", "blue");
+                settings.EmailAddress = "me@example.org";
+                settings.WriteSettingsToCache();
+                var loaded = new ConfigSettings(app);
+                Assert.Equal("blue", loaded.GetString("Color"));
+                Assert.Equal("me@example.org", loaded.EmailAddress);
+            }
+            finally
+            {
+                Directory.Delete(settings.ApplicationDataPath, true);
+            }
+        }
+
+        [Fact]
+        public void XmlWriterImplWritesAttributesAsCharacterReferences()
+        {
+            var stream = new MemoryStream();
+            using (var writer = new XmlWriterImpl())
+            {
+                writer.Create(stream, new XmlWriterSettings { OmitXmlDeclaration = true, CloseOutput = false });
+                writer.WriteStartElement("a");
+                writer.WriteAttributeString("b", "caf\u00e9");
+                writer.WriteElementString("c", "caf\u00e9");
+                writer.WriteEndElement();
+                writer.Flush();
+            }
+            Assert.Equal("<a b=\"caf&amp;#233;\"><c>caf\u00e9</c></a>", new UTF8Encoding(false).GetString(stream.ToArray()).TrimStart('\uFEFF'));
+        }
+
+        [Fact]
+        public void TeamCityOpsEscapesServiceMessages()
+        {
+            Assert.Equal("##teamcity[buildStatus status='FAILURE' text='it|'s |[x|]|n']",
+                TeamCityOps.ChangeBuildStatus(TeamCityStatus.FAILURE, "it's [x]\n"));
+            Assert.Equal("##teamcity[testStarted flowId='f1' name='t||1']", TeamCityOps.StartTest("t|1", "f1"));
+        }
+
+        [Fact]
+        public void ProcessUtilitiesKillsATreeItStarted()
+        {
+            var parent = Process.Start(new ProcessStartInfo("sh", "-c \"sleep 60 & sleep 60 & while :; do wait; done\"") { UseShellExecute = false });
+            Dictionary<int, string> children = null;
+            for (int i = 0; i < 50 && (children == null || children.Count < 2); i++)
+            {
+                Thread.Sleep(100);
+                children = ProcessUtilities.GetChildProcesses(parent.Id);
+            }
+            Assert.Equal(2, children.Count);
+            var killed = ProcessUtilities.KillProcessTree(parent.Id, children);
+            Assert.True(parent.WaitForExit(5000));
+            Assert.Contains(parent.Id, killed.Keys);
+            Thread.Sleep(200);
+            Assert.All(children.Keys, pid => Assert.Null(new ProcessHelperUtils().GetProcessById(pid)));
+        }
+
+        [Fact]
+        public void DBAccessPrototypeKeepsRecordsInFiles()
+        {
+            var db = new DBAccessPrototype();
+            db.SetConnection(null, dir, null);
+            IDBAccessRecord row = db.NewTableRow("Tool");
+            row["Name"] = "viewer";
+            row["Owner"] = "ann";
+            Assert.Equal(1, db.InsertTableRow("Tool", row)["ID"]);
+            row = db.NewTableRow("Tool");
+            row["Name"] = "indexer";
+            row["Owner"] = "bob";
+            Assert.Equal(2, db.InsertTableRow("Tool", row)["ID"]);
+
+            Assert.Equal(new[] { "indexer" }, db.Select("Tool", new Hashtable { { "Owner", "bob" } }).Select(r => (string)r["NAME"]));
+            Assert.Equal(new[] { "indexer", "viewer" }, db.SelectDistinct("Tool", "Name"));
+
+            row["Owner"] = "cy";
+            db.UpdateTableRow("Tool", row, new Hashtable { { "ID", 2 } });
+            Assert.Equal("cy", db.Select("Tool", new Hashtable { { "ID", 2 } }).Single()["OWNER"]);
+
+            db.DeleteTableRow("Tool", new Hashtable { { "Name", "view*" } });
+            Assert.Equal(new[] { "indexer" }, db.SelectDistinct("Tool", "Name"));
         }
     }
 }
