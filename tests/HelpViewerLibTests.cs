@@ -104,7 +104,8 @@ namespace NewGenViewer.Tests
             {
                 xw.WriteStartElement("annotations");
                 xw.WriteStartElement("pageLevel");
-                foreach (var page in AnnotationManipulator.GetPageLevelAnnotations(stored).Concat(new[] { new KeyValuePair<string, string[]>("help/gone/x.html", new[] { "lost note" }) }))
+                foreach (var page in AnnotationManipulator.GetPageLevelAnnotations(stored)
+                    .Concat(new Dictionary<string, string[]> { { "help/gone/x.html", new[] { "lost note" } }, { "404.html", new[] { "static note" } } }))
                 {
                     xw.WriteStartElement("page");
                     xw.WriteAttributeString("pageLocation", page.Key);
@@ -131,6 +132,7 @@ namespace NewGenViewer.Tests
             Assert.Equal("Book One > Chapter 1", lookup.Page.Breadcrumb);
             Assert.Equal("lost note", Assert.Single(missing["help/gone/x.html"]).Key);
             Assert.False(invalid);
+            Assert.Equal("static note", Assert.Single(results[StaticPage.PAGENOTFOUND]).Key);
 
             // The older JSON form; a note whose quote is gone from its page becomes page-level.
             File.WriteAllText(file, "{\"help/book1/ch1.html\":{\"Annotations\":{" +
