@@ -170,7 +170,9 @@ namespace NewGenViewer.Tests
             Assert.True(parent.WaitForExit(5000));
             Assert.Contains(parent.Id, killed.Keys);
             Thread.Sleep(200);
-            Assert.All(children.Keys, pid => Assert.Null(new ProcessHelperUtils().GetProcessById(pid)));
+            // A killed child nobody reaps stays a zombie ("Z") until the container's init takes it.
+            Assert.All(children.Keys, pid => Assert.True(!File.Exists("/proc/" + pid + "/stat")
+                || File.ReadAllText("/proc/" + pid + "/stat").Split(' ')[2] == "Z"));
         }
 
         [Fact]
