@@ -96,19 +96,15 @@ public class ConfigurationMenu : Menu
 
 	public event ResetZoomClick OnResetZoomClick;
 
-	/// <summary>
-	/// The getter and setter act on the manage annotations item, not on the contents visibility
-	/// item.
-	/// </summary>
 	public bool ShowTableOfContentsEnabled
 	{
 		get
 		{
-			return miManageAnnotations.Enabled;
+			return miShowHideTableOfContents.Enabled;
 		}
 		set
 		{
-			miManageAnnotations.Enabled = value;
+			miShowHideTableOfContents.Enabled = value;
 		}
 	}
 

@@ -71,7 +71,7 @@ namespace NewGenViewerMVC.Controls
             {
                 var item = new MenuItem(title);
                 item.Tag = new System.Collections.Generic.KeyValuePair<string, string>(path, title);
-                if(!Items.Any(i => ((i is MenuItem) && (i as MenuItem).Tag is string && (i as MenuItem).Tag is string && ((i as MenuItem).Tag as string).Equals(path))))
+                if(!Items.Any(i => ((i is MenuItem) && (i as MenuItem).Tag is System.Collections.Generic.KeyValuePair<string, string> tag && tag.Key.Equals(path))))
                 {
                     Items.Add(item);
                     item.Clicked += item_Clicked;
@@ -98,7 +98,7 @@ namespace NewGenViewerMVC.Controls
 
             foreach (MenuItem item in q)
             {
-                string Url = item.Tag as string;
+                string Url = ((System.Collections.Generic.KeyValuePair<string, string>)item.Tag).Key;
 
                 if(Url != null && item.Tag != null && Url.Equals(BindingID))
                 {

@@ -55,10 +55,10 @@ namespace NewGenViewerMVC.Controls
 
         public event OnExportAnnotations ExportAnnotations;
         /// <summary>
-        /// Each read encodes the text and quote of the stored Annotation objects in place, because
-        /// encode is true. Reading it twice encodes them twice.
+        /// The stored Annotation objects keep their text and quote HTML-encoded, as the page script
+        /// stores them; an edited text is encoded when it is set.
         /// </summary>
-        public Dictionary<PageBinding, List<KeyValuePair<string, Annotation>>> Annotations { get => GetAnnotations(false, true, true, true); }
+        public Dictionary<PageBinding, List<KeyValuePair<string, Annotation>>> Annotations { get => GetAnnotations(false, true, true, false); }
 
         public ManageAnnotationsDialog(Dictionary<PageBinding, List<KeyValuePair<string, Annotation>>> annotations, ITOCLookupObject lookup)
         {
@@ -215,7 +215,7 @@ namespace NewGenViewerMVC.Controls
                 selectedNode.CurrentText = annotationText;
                 if (selectedNode.AnnotationObject != null)
                 {
-                    selectedNode.AnnotationObject.text = annotationText;
+                    selectedNode.AnnotationObject.text = HtmlGenerator.EncodeHtml(annotationText);
                 }
                 if (selectedNode.CurrentText == selectedNode.OriginalText && selectedNode.Modified)
                 {

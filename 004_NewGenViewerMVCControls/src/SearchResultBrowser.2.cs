@@ -27,7 +27,7 @@ namespace NewGenViewerMVC.Controls
         private string jsRoot;
         private string imgRoot;
         private SearchSettings searchSettings;
-        private const string Version = "222";
+        private const string Version = "261";
 
        
 

@@ -39,7 +39,7 @@ namespace HelpViewer.Lib
             OpenInViewer = openInViewer;
         }
 
-        public override string Breadcrumb { get => throw new System.NotImplementedException(); set => throw new System.NotImplementedException(); }
+        public override string Breadcrumb { get; set; }
         public override string PageLocation { get => RelativePath; set => throw new System.NotImplementedException(); }
     }
 }

@@ -46,7 +46,7 @@ namespace NewGenViewerMVC.Views.Controllers
         private TOCModel tocModel;
 
         // Stablish Version for storage subkeys
-        private readonly string VERSION = "v222";
+        private readonly string VERSION = "v261";
 
         #endregion Private Variables
 
@@ -93,10 +93,17 @@ namespace NewGenViewerMVC.Views.Controllers
 
         public string ShowNoBindingsMessage()
         {
-            // Returns null in every case; the branch only stores the default path in a local.
+            // With no help found and no help location set, the user is asked for the folder; a
+            // saved folder is returned, null otherwise.
             if(this.tocModel.FLATTENED_BINDINGS.Count == 0 && String.IsNullOrEmpty(helpLocationSettings.HelpLocation))
             {
-                String method = TOCModel.DEFAULT_HELP_PATH;
+                SpecifyHelpFilesLocationDialog dialog = new SpecifyHelpFilesLocationDialog(TOCModel.DEFAULT_HELP_PATH, helpLocationSettings.HelpLocation, windowView.Window, AppSettings.Globals.getLanguageFolderNames());
+                if (dialog.ShowDialog(windowView.Window) == DialogResult.OK)
+                {
+                    helpLocationSettings.HelpLocation = dialog.HelpLocation;
+                    helpLocationSettings.SaveSettings();
+                    return dialog.HelpLocation;
+                }
             }
             return null;
         }
@@ -588,15 +595,15 @@ namespace NewGenViewerMVC.Views.Controllers
         /// <param name="annotations">Page annotations</param>
         public void SavePageAnnotations(string filepath, string[] annotations)
         {
-            // A null or empty array deletes the page's entry instead of storing it; this path does
-            // not call SaveSettings.
+            // A null or empty array deletes the page's entry instead of storing it.
             if (annotations == null || annotations.Length == 0)
             {
                 annotationsSettingsModel.RemovePageAnnotationKey(filepath);
-                return;
             }
-
-            annotationsSettingsModel.AddPageAnnotations(filepath, annotations);
+            else
+            {
+                annotationsSettingsModel.AddPageAnnotations(filepath, annotations);
+            }
             annotationsSettingsModel.SaveSettings();
         }
 

@@ -130,7 +130,7 @@ namespace NewGenViewerMVC.Views.Views
         /// </summary>
         private List<Melmedex.UI.Toolkit.Window> children = new List<Melmedex.UI.Toolkit.Window>();
 
-        private const string Version = "222";
+        private const string Version = "261";
 
         private string language = "en-us";
 
@@ -536,7 +536,7 @@ namespace NewGenViewerMVC.Views.Views
                 p.StartInfo.UseShellExecute = false;
                 p.StartInfo.EnvironmentVariables["LD_LIBRARY_PATH"] = "";
                 p.StartInfo.FileName = "xdg-open";
-                p.StartInfo.Arguments = url;
+                p.StartInfo.Arguments = "\"" + url + "\"";
                 p.Start();
             }
             else
@@ -931,7 +931,7 @@ namespace NewGenViewerMVC.Views.Views
             {
                 if (newTab)
                 {
-                    CreateNewTab();
+                    CreateNewTab(path);
                 }
                 else
                 {
