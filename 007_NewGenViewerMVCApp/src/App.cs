@@ -27,7 +27,7 @@ namespace NewGenViewerMVC.App
             
             if (standaloneMode) SplashControl.Show();
 
-            var windowView = new WindowView(new Size(600, 300), new Size(1000, 800));
+            var windowView = new WindowView(new Size(600, 300), new Size(1000, 800), language);
             var windowModel = new WindowModel();
 
             windowController = new WindowController(windowView, windowModel, version, language);
@@ -96,6 +96,14 @@ namespace NewGenViewerMVC.App
         public static void Stop()
         {
             Melmedex.UI.Toolkit.Application.Quit();
+        }
+
+        /// <summary>
+        /// The online address of a help page, in the current language.
+        /// </summary>
+        public static string GetURL(string version, string relPath)
+        {
+            return InternetConnector.LaunchBrowser.GetURL(version, relPath, false, AppSettings.Globals.getCurrentLanguageCode());
         }
 
         public static void SetRemoteHelpPath(string remoteHelpPath, string version)

@@ -396,7 +396,7 @@ namespace NewGenViewerMVC.App
                     var launchBrowser = new InternetConnector.LaunchBrowser();
                     try
                     {
-                        System.Console.Out.WriteLine(launchBrowser.OpenURL(Version, AppSettings.Globals.getCurrentLanguageCode()));
+                        System.Console.Out.WriteLine(InternetConnector.LaunchBrowser.OpenURL(Version, string.Empty));
                         
                     }
                     catch (System.Exception ex)
@@ -475,7 +475,7 @@ namespace NewGenViewerMVC.App
             // give "261_user1_s1", so other users and versions never match.
             string checkServerId = $"{Version}_{Environment.UserName}_{sessionID}";
             PortList portList = new PortList(Version);
-            List<int> foundPorts = portList.FindPort(checkServerId);
+            List<int> foundPorts = new List<int>(portList.FindPort(checkServerId));
 
             foreach (int port in foundPorts)
             {
