@@ -1,14 +1,14 @@
 namespace NewGenViewerMVC.Controls
 {
-    using Ansys.UI.Toolkit;
-    using Ansys.UI.Toolkit.Drawing;
+    using Melmedex.UI.Toolkit;
+    using Melmedex.UI.Toolkit.Drawing;
     using HelpViewer.Lib;
     using HelpViewer.ToolkitExtensions;
     using System;
     using System.Collections.Generic;
     using System.IO;
     using System.Linq;
-    using EventArgs = Ansys.UI.Toolkit.EventArgs;
+    using EventArgs = Melmedex.UI.Toolkit.EventArgs;
 
     /// <summary>
     /// Modal dialog listing current and imported annotations as top node, page node and annotation
@@ -55,10 +55,10 @@ namespace NewGenViewerMVC.Controls
 
         public event OnExportAnnotations ExportAnnotations;
         /// <summary>
-        /// Each read encodes the text and quote of the stored Annotation objects in place, because
-        /// encode is true. Reading it twice encodes them twice.
+        /// The stored Annotation objects keep their text and quote HTML-encoded, as the page script
+        /// stores them; an edited text is encoded when it is set.
         /// </summary>
-        public Dictionary<PageBinding, List<KeyValuePair<string, Annotation>>> Annotations { get => GetAnnotations(false, true, true, true); }
+        public Dictionary<PageBinding, List<KeyValuePair<string, Annotation>>> Annotations { get => GetAnnotations(false, true, true, false); }
 
         public ManageAnnotationsDialog(Dictionary<PageBinding, List<KeyValuePair<string, Annotation>>> annotations, ITOCLookupObject lookup)
         {
@@ -66,7 +66,7 @@ namespace NewGenViewerMVC.Controls
             Text = HelpViewerControlStrings.ManageAnnotations;
             // The icon is loaded from the Graphics folder next to the executable; the file must
             // exist there when the dialog is built.
-            Icon = new Icon(GraphicsPath + "ANSYS_HELP.png");
+            Icon = new Icon(GraphicsPath + "MELMEDEX_HELP.png");
 
             TableLayoutPanel layout = new TableLayoutPanel();
             layout.CellPadding = new Padding(5, 5, 5, 5);
@@ -215,7 +215,7 @@ namespace NewGenViewerMVC.Controls
                 selectedNode.CurrentText = annotationText;
                 if (selectedNode.AnnotationObject != null)
                 {
-                    selectedNode.AnnotationObject.text = annotationText;
+                    selectedNode.AnnotationObject.text = HtmlGenerator.EncodeHtml(annotationText);
                 }
                 if (selectedNode.CurrentText == selectedNode.OriginalText && selectedNode.Modified)
                 {
