@@ -139,7 +139,7 @@ namespace NewGenViewerMVC.Models
 								}
 								else if(currentNode.Attributes["visible"].Value.ToLower().Equals("false"))
 								{
-									parentBinding.Visible = TreeViewBinding.Visibility.False;
+									parentBinding.Visible = TreeViewBinding.Visibility.Never;
 								}
 							}
 
@@ -153,7 +153,7 @@ namespace NewGenViewerMVC.Models
 
 							// A hidden set stops here, before its children are visited. So none of
 							// its books reach BOOKS, TOPICS or the tree.
-							if(parentBinding.Visible == TreeViewBinding.Visibility.False)
+							if(parentBinding.Visible == TreeViewBinding.Visibility.Never)
 							{
 								continue;
 							}
@@ -233,10 +233,10 @@ namespace NewGenViewerMVC.Models
 						{
 							discipline = currentNode.Attributes.GetNamedItem("disc").Value;
 						}
-						TreeViewBinding.Visibility visibility = TreeViewBinding.Visibility.Unspecified;
+						TreeViewBinding.Visibility visibility = TreeViewBinding.Visibility.Default;
 
 						// The visible value is case-insensitive. Anything other than "always" or
-						// "false" leaves it Unspecified.
+						// "false" leaves it Default.
 						if (currentNode.Attributes != null && currentNode.Attributes["visible"] != null && currentNode.Attributes["visible"] != null)
 						{
 							if (currentNode.Attributes["visible"].Value.ToLower().Equals("always"))
@@ -245,13 +245,13 @@ namespace NewGenViewerMVC.Models
 							}
 							else if (currentNode.Attributes["visible"].Value.ToLower().Equals("false"))
 							{
-								visibility = TreeViewBinding.Visibility.False;
+								visibility = TreeViewBinding.Visibility.Never;
 							}
 						}
 
 						// A hidden top-level book is not parsed. Its directory is still recorded,
 						// so the custom-help scan does not pick it up.
-						if (visibility == TreeViewBinding.Visibility.False)
+						if (visibility == TreeViewBinding.Visibility.Never)
 						{
 							string bindingID = "help/" + currentNode.Attributes["path"].Value.Replace("\\", "/");
 
@@ -544,7 +544,7 @@ namespace NewGenViewerMVC.Models
 					}
 					else if(node.Attributes["visible"].Value.ToLower().Equals("false"))
 					{
-						parentBinding.Visible = TreeViewBinding.Visibility.False;
+						parentBinding.Visible = TreeViewBinding.Visibility.Never;
 					}
 				}
 
