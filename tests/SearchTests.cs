@@ -78,6 +78,14 @@ namespace NewGenViewer.Tests
         }
 
         [Fact]
+        public void Search_KeepsHyphenatedWordsWhole()
+        {
+            var engine = index.Engine();
+            Assert.Equal(new[] { "help/mech/pump.html" }, Paths(engine.Search("e-mail", matchWholeWordsOnly: true)));
+            Assert.Empty(engine.Search("mail", matchWholeWordsOnly: true));
+        }
+
+        [Fact]
         public void Search_FiltersByPhysicsTopicAndBook()
         {
             var engine = index.Engine();

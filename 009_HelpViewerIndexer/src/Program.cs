@@ -163,7 +163,7 @@ namespace HelpViewer.Indexer
 
 						ShowMessage(string.Format(HelpViewerIndexerStrings.BuildSpellCheckIndex, outputDirectory, inputDirectories[0]), quiet);
 
-						var spellChecker = new SpellCheckerIndex(outputDirectory, Lucene.Net.Util.Version.LUCENE_30);
+						var spellChecker = new SpellCheckerIndex(outputDirectory, LuceneVersion.LUCENE_30);
 						spellChecker.BuildSpellCheckForIndex(inputDirectories[0], "ContentCI", maximumAmountRam);
 
 						break;
@@ -179,7 +179,7 @@ namespace HelpViewer.Indexer
 
 						ShowMessage(string.Format(HelpViewerIndexerStrings.BuildSpellCheckIndex, outputDirectory, inputDirectories[0]), quiet);
 
-						var spellChecker = new AutoCompleteIndex(outputDirectory, Lucene.Net.Util.Version.LUCENE_30);
+						var spellChecker = new AutoCompleteIndex(outputDirectory, LuceneVersion.LUCENE_30);
 						spellChecker.BuildAutoCompleteForIndex(inputDirectories[0], "ContentCI", maximumAmountRam);
 
 						break;
@@ -289,13 +289,13 @@ namespace HelpViewer.Indexer
 
 						// The spell and auto-complete indexes read from the merged index, so they
 						// must come after the merge step.
-						var spellChecker = new SpellCheckerIndex(spellCheckDirectory, Lucene.Net.Util.Version.LUCENE_30);
+						var spellChecker = new SpellCheckerIndex(spellCheckDirectory, LuceneVersion.LUCENE_30);
 						spellChecker.BuildSpellCheckForIndex(tocDirectory, "ContentCI", maximumAmountRam);
             
 						// Auto Complete Index
 						ShowMessage(string.Format(HelpViewerIndexerStrings.BuildingAutoCompleteIndex, autoCompleteDirectory, tocDirectory), quiet);
 
-						var auto = new AutoCompleteIndex(autoCompleteDirectory, Lucene.Net.Util.Version.LUCENE_30);
+						var auto = new AutoCompleteIndex(autoCompleteDirectory, LuceneVersion.LUCENE_30);
 						auto.ClearLuceneIndex();
 						auto.BuildAutoCompleteForIndex(tocDirectory, "ContentCI", maximumAmountRam);
 
