@@ -13,7 +13,8 @@ namespace ToolsCommonLibrary
 
         private static char[] separators = new char[] { ';', ',' };
 
-        private static string EMAIL_SERVER = "smtp.mailhost.example";
+        // The TOOLS_MAIL_SERVER environment variable names another mail server.
+        private static string EMAIL_SERVER = Environment.GetEnvironmentVariable("TOOLS_MAIL_SERVER") ?? "smtp.mailhost.example";
 
         private static string CheckEmail(string m_name)
         {

@@ -18,10 +18,10 @@ namespace ToolsCommonLibrary
         private string m_EmailServer;
         /// <summary>
         /// constructor for Emailer impl using default email server.  Use this as your noraml case to send from
-        /// the default server.
+        /// the default server, or the one the TOOLS_MAIL_SERVER environment variable names.
         /// </summary>
         public EmailerImpl()
-            : this(REAL_EMAIL_SERVER)
+            : this(Environment.GetEnvironmentVariable("TOOLS_MAIL_SERVER") ?? REAL_EMAIL_SERVER)
         {
         }
 

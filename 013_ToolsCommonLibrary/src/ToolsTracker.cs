@@ -21,7 +21,8 @@ namespace ToolsCommonLibrary
         private string m_username;
         private string m_operationDescription;
 
-        const string dbHostName = "tracker-db.example";
+        // The TOOLS_TRACKER_DB_HOST environment variable points the tracker at another server.
+        static readonly string dbHostName = Environment.GetEnvironmentVariable("TOOLS_TRACKER_DB_HOST") ?? "tracker-db.example";
         const string dbName = "MELMEDEXToolsMonitor";
         const string dbUserName = "user";
         const string dbPassword = "<db-password>";
@@ -88,7 +89,7 @@ namespace ToolsCommonLibrary
         }
         public static void InsertRow(DataRow row)
         {
-            DBAccess dba = new DBAccess("tracker-db.example", "MELMEDEXToolsMonitor", "user", "<db-password>");
+            DBAccess dba = new DBAccess(dbHostName, dbName, dbUserName, dbPassword);
 
             string toolName = row["toolName"].ToString();
             string version = row["version"].ToString();
@@ -113,7 +114,7 @@ namespace ToolsCommonLibrary
         }
         public static void InsertRow(string toolName, string version, string username, DateTime date, string operationDescription)
         {
-            DBAccess dba = new DBAccess("tracker-db.example", "MELMEDEXToolsMonitor", "user", "<db-password>");
+            DBAccess dba = new DBAccess(dbHostName, dbName, dbUserName, dbPassword);
 
             string query = "INSERT INTO ToolsTracker (toolName,version,username,operationDescription,date) VALUES('" +
                 QueryOps.Format(toolName) + "','" +
