@@ -199,5 +199,14 @@ namespace NewGenViewer.Tests
             db.DeleteTableRow("Tool", new Hashtable { { "Name", "view*" } });
             Assert.Equal(new[] { "indexer" }, db.SelectDistinct("Tool", "Name"));
         }
+
+        [Fact]
+        public void UserFinderKeepsAddressesAndFindsNoDirectoryHere()
+        {
+            var finder = new UserFinder();
+            Assert.Equal("ann@example.org", finder.GetEmailAddress("ann@example.org"));
+            Assert.Null(finder.GetEmailAddress("ann"));
+            Assert.Null(finder.GetFullNameFromUserName("ann"));
+        }
     }
 }
