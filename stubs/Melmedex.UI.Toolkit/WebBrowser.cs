@@ -248,13 +248,15 @@ namespace Melmedex.UI.Toolkit.WebBrowser
                 {
                     Append(text, node.InnerText);
                 }
-                else if (node.NodeType == HtmlNodeType.Element && node.Name != "script" && node.Name != "style" && node.Name != "head")
+                else if (node.NodeType == HtmlNodeType.Element && node.Name != "script" && node.Name != "style" && node.Name != "head"
+                    && !Regex.IsMatch(node.GetAttributeValue("style", ""), @"display\s*:\s*none"))
                 {
                     bool block = blocks.Contains(node.Name);
                     if (block && text.Length > 0 && text[text.Length - 1] != '\n') text.Append('\n');
                     offsets[node] = text.Length;
                     if (node.Name == "a" && node.Attributes["href"] != null)
                     {
+                        if (text.Length > 0 && !char.IsWhiteSpace(text[text.Length - 1])) text.Append(' ');
                         int start = text.Length;
                         // A link without text shows its title, or the title of its image.
                         string label = Regex.Replace(HtmlEntity.DeEntitize(node.InnerText), @"\s+", " ").Trim();
