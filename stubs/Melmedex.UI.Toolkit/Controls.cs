@@ -25,7 +25,9 @@ namespace Melmedex.UI.Toolkit
             native.MouseWheel += (s, e) => Bubble(new MouseEventArgs(native, e), (c, a) => c.MouseWheel?.Invoke(c, a));
             native.MouseUp += (s, e) => OnMouseUp(new MouseEventArgs(native, e));
             native.FontChanged += (s, e) => FontChanged?.Invoke(this, new EventArgs());
-            native.VisibleChanged += (s, e) => VisibilityChanged?.Invoke(this, new EventArgs());
+            // Raised once the native change is over: a tab being removed shows and hides pages
+            // while its tab control is still half updated.
+            native.VisibleChanged += (s, e) => UIThread.Post(() => VisibilityChanged?.Invoke(this, new EventArgs()));
         }
 
         public event KeyEventDelegate KeyDown;
@@ -294,7 +296,7 @@ namespace Melmedex.UI.Toolkit
             cells[cell] = control.Native;
             WF.Control native = control.Native;
             native.Margin = cellPadding;
-            if (control is Label || control is Button || control is CheckBox) native.Anchor = WF.AnchorStyles.Left;
+            if (control is Label || control is Button || control is CheckBox) native.Anchor = WF.AnchorStyles.Top | WF.AnchorStyles.Left;
             else native.Dock = WF.DockStyle.Fill;
             Table.Controls.Add(native, column, row);
             Table.SetRowSpan(native, rowSpan);
@@ -464,7 +466,7 @@ namespace Melmedex.UI.Toolkit
         public NativeList<Tab2> Tabs { get; }
         public bool AllowTabReorder { get; set; }
         public Themes Theme { get; set; }
-        public Tab2 SelectedTab { get => Of<Tab2>(TabControl.SelectedTab); set => UIThread.Do(() => TabControl.SelectedTab = (WF.TabPage)value?.NativeObject); }
+        public Tab2 SelectedTab { get => SelectedIndex >= 0 && SelectedIndex < Tabs.Count ? Tabs[SelectedIndex] : null; set => UIThread.Do(() => TabControl.SelectedTab = (WF.TabPage)value?.NativeObject); }
         public int SelectedIndex { get => TabControl.SelectedIndex; set => UIThread.Do(() => TabControl.SelectedIndex = value); }
 
         public Tab2 GetTabAtPoint(Point point) => Tabs.FirstOrDefault(t => t.HeaderBounds.Contains(point));

@@ -49,6 +49,13 @@ namespace Melmedex.UI.Toolkit
                     Close();
                 }
             };
+            // As in the toolkit, a window opens no smaller than its content needs.
+            Form.Load += (s, e) =>
+            {
+                if (content.Controls.Count == 0) return;
+                System.Drawing.Size need = content.Controls[0].GetPreferredSize(System.Drawing.Size.Empty) + (Form.ClientSize - content.Size);
+                Form.ClientSize = new System.Drawing.Size(System.Math.Max(need.Width, Form.ClientSize.Width), System.Math.Max(need.Height, Form.ClientSize.Height));
+            };
             Form.Shown += (s, e) => OnShown(new EventArgs());
             Form.Activated += (s, e) => OnGotFocus(new EventArgs());
         }
