@@ -1,8 +1,5 @@
 using System;
-using System.Collections.Generic;
 using System.IO;
-using System.Linq;
-using System.Xml;
 using HelpViewer.Lib;
 using Xunit;
 
@@ -75,75 +72,6 @@ namespace NewGenViewer.Tests
             Assert.Equal("clip.MP4", video.RelativePath);
             Assert.Equal("mesh video", video.Content);
             Assert.Equal("Meshing", video.Title);
-        }
-
-        class Lookup : ITOCLookupObject
-        {
-            public TreeViewBinding Page = new TreeViewBinding { BindingID = "help/book1/ch1.html", Title = "Chapter 1" };
-            public IEnumerable<PageBinding> FindBindingByFileName(string filename)
-            {
-                return filename == Page.BindingID ? new PageBinding[] { Page } : new PageBinding[0];
-            }
-            public string GenerateBreadcrumb(string pageLocation) { return "Book One > Chapter 1"; }
-            public bool IsContextValid(PageBinding binding, Annotation annotation) { return binding != null && annotation.quote != "gone"; }
-        }
-
-        [Fact]
-        public void AnnotationManipulator_ExportsAndImportsXmlAndOlderJson()
-        {
-            var lookup = new Lookup();
-            var inline = new Annotation { text = "inline note", quote = "Intro", ranges = new[] { new Range { start = "/p[1]", end = "/p[1]", endOffset = 5 } } };
-            var stored = new Dictionary<PageBinding, List<KeyValuePair<string, Annotation>>>
-            {
-                { lookup.Page, new List<KeyValuePair<string, Annotation>> { new KeyValuePair<string, Annotation>("page note", null), new KeyValuePair<string, Annotation>(inline.text, inline) } }
-            };
-
-            // The export file as WindowController writes it, plus a page that the help set no longer holds.
-            string file = Path.Combine(root, "annotations.xml");
-            using (var xw = XmlWriter.Create(file))
-            {
-                xw.WriteStartElement("annotations");
-                xw.WriteStartElement("pageLevel");
-                foreach (var page in AnnotationManipulator.GetPageLevelAnnotations(stored)
-                    .Concat(new Dictionary<string, string[]> { { "help/gone/x.html", new[] { "lost note" } }, { "404.html", new[] { "static note" } } }))
-                {
-                    xw.WriteStartElement("page");
-                    xw.WriteAttributeString("pageLocation", page.Key);
-                    foreach (string anno in page.Value) xw.WriteElementString("annotation", anno);
-                    xw.WriteEndElement();
-                }
-                xw.WriteEndElement();
-                xw.WriteStartElement("inline");
-                foreach (var page in AnnotationManipulator.GetInLineAnnotations(stored))
-                {
-                    xw.WriteStartElement("page");
-                    xw.WriteAttributeString("pageLocation", page.Key);
-                    xw.WriteElementString("annotation", page.Value);
-                    xw.WriteEndElement();
-                }
-                xw.WriteEndDocument();
-            }
-
-            AnnotationManipulator.GetAnnotations(file, lookup, out var missing, out var results, out bool invalid);
-            var notes = results[lookup.Page];
-            Assert.Equal(new[] { "inline note", "page note" }, notes.Select(n => n.Key));
-            Assert.Equal("Intro", notes[0].Value.quote);
-            Assert.Null(notes[1].Value);
-            Assert.Equal("Book One > Chapter 1", lookup.Page.Breadcrumb);
-            Assert.Equal("lost note", Assert.Single(missing["help/gone/x.html"]).Key);
-            Assert.False(invalid);
-            Assert.Equal("static note", Assert.Single(results[StaticPage.PAGENOTFOUND]).Key);
-
-            // The older JSON form; a note whose quote is gone from its page becomes page-level.
-            File.WriteAllText(file, "{\"help/book1/ch1.html\":{\"Annotations\":{" +
-                "\"0\":{\"id\":0,\"text\":\"kept\",\"ranges\":[],\"quote\":\"Intro\"}," +
-                "\"1\":{\"id\":1,\"text\":\"moved\",\"ranges\":[],\"quote\":\"gone\"}}}}");
-            AnnotationManipulator.GetAnnotations(file, lookup, out missing, out results, out invalid);
-            Assert.Equal("Intro", results[lookup.Page][0].Value.quote);
-            Assert.Equal("moved", results[lookup.Page][1].Key);
-            Assert.Null(results[lookup.Page][1].Value);
-            Assert.True(invalid);
-            Assert.Empty(missing);
         }
     }
 }

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Xml;
 using HelpViewer.Lib;
 using HelpViewer.LuceneIndex;
 using LuceneIndex;
@@ -86,8 +87,67 @@ namespace NewGenViewer.Tests
             var page1 = model.FindBinding("help/book1/ch1.html");
             var ranges = new[] { new Range { start = "/p[1]", end = "/p[2]" } };
             Assert.True(tool.IsContextValid(page1, new Annotation { quote = "the pump  before", ranges = ranges }));
-            Assert.False(tool.IsContextValid(page1, new Annotation { quote = "removed sentence", ranges = ranges }));
             Assert.False(tool.IsContextValid(null, new Annotation { quote = "the pump", ranges = ranges }));
+        }
+
+        [Fact]
+        public void AnnotationManipulator_ExportsAndImportsXmlAndOlderJson()
+        {
+            var lookup = new TOCLookupTool(model);
+            lookup.BreadcrumbRequested += page => "Book One > 1. Installing";
+            var page1 = model.FindBinding("help/book1/ch1.html");
+            var inline = new Annotation { text = "inline note", quote = "Install the pump", ranges = new[] { new Range { start = "/p[1]", end = "/p[1]", endOffset = 16 } } };
+            var stored = new Dictionary<PageBinding, List<KeyValuePair<string, Annotation>>>
+            {
+                { page1, new List<KeyValuePair<string, Annotation>> { new KeyValuePair<string, Annotation>("page note", null), new KeyValuePair<string, Annotation>(inline.text, inline) } }
+            };
+
+            // The export file as WindowController writes it, plus a page that the help set no longer holds.
+            string file = Path.Combine(root, "annotations.xml");
+            using (var xw = XmlWriter.Create(file))
+            {
+                xw.WriteStartElement("annotations");
+                xw.WriteStartElement("pageLevel");
+                foreach (var page in AnnotationManipulator.GetPageLevelAnnotations(stored)
+                    .Concat(new Dictionary<string, string[]> { { "help/gone/x.html", new[] { "lost note" } }, { "404.html", new[] { "static note" } } }))
+                {
+                    xw.WriteStartElement("page");
+                    xw.WriteAttributeString("pageLocation", page.Key);
+                    foreach (string anno in page.Value) xw.WriteElementString("annotation", anno);
+                    xw.WriteEndElement();
+                }
+                xw.WriteEndElement();
+                xw.WriteStartElement("inline");
+                foreach (var page in AnnotationManipulator.GetInLineAnnotations(stored))
+                {
+                    xw.WriteStartElement("page");
+                    xw.WriteAttributeString("pageLocation", page.Key);
+                    xw.WriteElementString("annotation", page.Value);
+                    xw.WriteEndElement();
+                }
+                xw.WriteEndDocument();
+            }
+
+            AnnotationManipulator.GetAnnotations(file, lookup, out var missing, out var results, out bool invalid);
+            var notes = results[page1];
+            Assert.Equal(new[] { "inline note", "page note" }, notes.Select(n => n.Key));
+            Assert.Equal("Install the pump", notes[0].Value.quote);
+            Assert.Null(notes[1].Value);
+            Assert.Equal("Book One > 1. Installing", page1.Breadcrumb);
+            Assert.Equal("lost note", Assert.Single(missing["help/gone/x.html"]).Key);
+            Assert.False(invalid);
+            Assert.Equal("static note", Assert.Single(results[StaticPage.PAGENOTFOUND]).Key);
+
+            // The older JSON form; a note whose quote is gone from its page becomes page-level.
+            File.WriteAllText(file, "{\"help/book1/ch1.html\":{\"Annotations\":{" +
+                "\"0\":{\"id\":0,\"text\":\"kept\",\"ranges\":[{\"start\":\"/p[1]\",\"end\":\"/p[1]\"}],\"quote\":\"the valve\"}," +
+                "\"1\":{\"id\":1,\"text\":\"moved\",\"ranges\":[{\"start\":\"/p[1]\",\"end\":\"/p[1]\"}],\"quote\":\"gone\"}}}}");
+            AnnotationManipulator.GetAnnotations(file, lookup, out missing, out results, out invalid);
+            Assert.Equal("the valve", results[page1][0].Value.quote);
+            Assert.Equal("moved", results[page1][1].Key);
+            Assert.Null(results[page1][1].Value);
+            Assert.True(invalid);
+            Assert.Empty(missing);
         }
 
         [Fact]
