@@ -15,8 +15,9 @@ namespace NewGenViewer.Tests
 {
     /// <summary>
     /// Runs on a copy of the help set in stubs/commonfiles/help, with a hidden book added. TOCModel
-    /// keeps its paths in static fields, so these tests stay in one class.
+    /// keeps its paths in static fields, so tests that parse a help set join the "TOCModel" collection.
     /// </summary>
+    [Collection("TOCModel")]
     public class ModelsTests : IDisposable
     {
         readonly string root = Path.Combine(Path.GetTempPath(), "models_" + Guid.NewGuid().ToString("N"));
