@@ -177,7 +177,7 @@ namespace HelpViewer.Indexer
 							return;
 						}
 
-						ShowMessage(string.Format(HelpViewerIndexerStrings.BuildSpellCheckIndex, outputDirectory, inputDirectories[0]), quiet);
+						ShowMessage(string.Format(HelpViewerIndexerStrings.BuildingAutoCompleteIndex, outputDirectory, inputDirectories[0]), quiet);
 
 						var spellChecker = new AutoCompleteIndex(outputDirectory, LuceneVersion.LUCENE_30);
 						spellChecker.BuildAutoCompleteForIndex(inputDirectories[0], "ContentCI", maximumAmountRam);
