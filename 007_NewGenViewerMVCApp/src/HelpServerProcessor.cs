@@ -208,7 +208,7 @@ namespace NewGenViewerMVC.App
                 }
                 else
                 {
-                    bReply = System.Text.Encoding.UTF8.GetBytes("Processed help call");
+                    bReply = StringToByte("Processed help call");
                      Log(logger, "Processed help call");
                 }
 
