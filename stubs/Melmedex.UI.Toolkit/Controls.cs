@@ -283,11 +283,39 @@ namespace Melmedex.UI.Toolkit
         /// <summary>The size a window needs to show the whole table, with room for its frame.</summary>
         public Size PreferredSize => UIThread.Get(() =>
         {
-            SD.Size size = Table.GetPreferredSize(SD.Size.Empty);
+            SD.Size size = Measure(Table);
             return new Size(size.Width + 16, size.Height + 40);
         });
 
         public Size GetPreferredSize() => PreferredSize;
+
+        /// <summary>
+        /// Each column as wide and each row as high as the widest and highest control in it
+        /// (Windows Forms leaves percent columns out of its measure); scrolling views ask for
+        /// room to show some lines.
+        /// </summary>
+        internal static SD.Size Measure(WF.Control native)
+        {
+            TableLayoutPanel panel = Of<TableLayoutPanel>(native);
+            if (panel == null)
+            {
+                SD.Size size = native.GetPreferredSize(SD.Size.Empty);
+                bool view = native is WF.TreeView || native is WF.TextBoxBase && ((WF.TextBoxBase)native).Multiline || native is WF.ListBox || native is WF.DataGridView;
+                return view ? new SD.Size(Math.Max(size.Width, 200), Math.Max(size.Height, 100)) : size;
+            }
+            var widths = new int[panel.Table.ColumnCount];
+            var heights = new int[panel.Table.RowCount];
+            foreach (KeyValuePair<int, WF.Control> cell in panel.cells)
+            {
+                SD.Size size = Measure(cell.Value) + cell.Value.Margin.Size;
+                int rows = panel.Table.GetRowSpan(cell.Value), columns = panel.Table.GetColumnSpan(cell.Value);
+                for (int r = cell.Key / 1000; r < Math.Min(cell.Key / 1000 + rows, heights.Length); r++) heights[r] = Math.Max(heights[r], size.Height / rows);
+                for (int c = cell.Key % 1000; c < Math.Min(cell.Key % 1000 + columns, widths.Length); c++) widths[c] = Math.Max(widths[c], size.Width / columns);
+            }
+            for (int r = 0; r < heights.Length; r++) if (panel.Table.RowStyles[r].SizeType == WF.SizeType.Absolute) heights[r] = (int)panel.Table.RowStyles[r].Height;
+            for (int c = 0; c < widths.Length; c++) if (panel.Table.ColumnStyles[c].SizeType == WF.SizeType.Absolute) widths[c] = (int)panel.Table.ColumnStyles[c].Width;
+            return new SD.Size(widths.Sum(), heights.Sum()) + native.Padding.Size;
+        }
 
         internal void Place(Control control, int row, int column, int rowSpan, int columnSpan)
         {

@@ -125,10 +125,20 @@ namespace Melmedex.UI.Toolkit.WebBrowser
         HtmlDocument document = new HtmlDocument();
         HitTestResult lastHit;
         string html = "";
+        SD.Font font;
+        float zoom = 1;
+        bool zooming;
 
         public WebBrowser() : base(new WF.RichTextBox { ReadOnly = true, DetectUrls = false, BackColor = SD.Color.White })
         {
             view = (WF.RichTextBox)Native;
+            font = view.Font;
+            view.FontChanged += (s, e) =>
+            {
+                if (zooming) return;
+                font = view.Font;
+                Zoom();
+            };
             WebPage = new WebPage(new WebFrame(this));
             view.MouseUp += (s, e) =>
             {
@@ -150,7 +160,15 @@ namespace Melmedex.UI.Toolkit.WebBrowser
         public event ContextMenuEventDelegate ContextMenu;
         public WebPage WebPage { get; }
         public WebFrame MainFrame => WebPage.MainFrame;
-        public float ZoomFactor { set => UIThread.Do(() => view.ZoomFactor = value); }
+        /// <summary>Scales the font the page is shown in.</summary>
+        public float ZoomFactor
+        {
+            set
+            {
+                zoom = value;
+                UIThread.Do(Zoom);
+            }
+        }
 
         public string Html
         {
@@ -221,6 +239,14 @@ namespace Melmedex.UI.Toolkit.WebBrowser
             view.Select(System.Math.Min(System.Math.Max(offset, 0), view.TextLength), 0);
             view.ScrollToCaret();
         });
+
+        void Zoom()
+        {
+            zooming = true;
+            view.Font = new SD.Font(font.FontFamily, font.SizeInPoints * zoom, font.Style);
+            zooming = false;
+            Render();
+        }
 
         void Render()
         {

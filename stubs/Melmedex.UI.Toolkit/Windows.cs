@@ -36,7 +36,7 @@ namespace Melmedex.UI.Toolkit
         StatusBar statusBar;
         bool closing;
 
-        public Window() : base(new WF.Form())
+        public Window() : base(new WF.Form { StartPosition = WF.FormStartPosition.Manual })
         {
             Form.Controls.Add(content);
             Form.Controls.Add(bars);
@@ -53,7 +53,7 @@ namespace Melmedex.UI.Toolkit
             Form.Load += (s, e) =>
             {
                 if (content.Controls.Count == 0) return;
-                System.Drawing.Size need = content.Controls[0].GetPreferredSize(System.Drawing.Size.Empty) + (Form.ClientSize - content.Size);
+                System.Drawing.Size need = TableLayoutPanel.Measure(content.Controls[0]) + (Form.ClientSize - content.Size);
                 Form.ClientSize = new System.Drawing.Size(System.Math.Max(need.Width, Form.ClientSize.Width), System.Math.Max(need.Height, Form.ClientSize.Height));
             };
             Form.Shown += (s, e) => OnShown(new EventArgs());
