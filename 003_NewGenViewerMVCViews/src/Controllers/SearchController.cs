@@ -78,7 +78,7 @@ namespace NewGenViewerMVC.Views.Controllers
                     modelSettings.SearchTerm = searchTerm;
                 }
             }
-            catch (BooleanQuery.TooManyClauses)
+            catch (BooleanQuery.TooManyClausesException)
             {
                 // A query that expands past Lucene's clause limit is dropped silently; the window
                 // must still be re-enabled and the cursor restored before returning.
