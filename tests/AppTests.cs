@@ -14,6 +14,7 @@ namespace NewGenViewer.Tests
     /// <summary>
     /// The viewer program's modes that need no window, run through Program on the stub install.
     /// </summary>
+    [Collection("TOCModel")]
     public class AppTests : IDisposable
     {
         static readonly string StubInstall = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", "..", "stubs"));

@@ -133,7 +133,8 @@ namespace NewGenViewerMVC.Data
                                 }
                             }
 
-                            termWordRegex.Add(prefix + Regex.Escape(termWord) + suffix);
+                            // A search term's trailing "*" (a prefix search) matches the rest of the word.
+                            termWordRegex.Add(prefix + Regex.Escape(termWord).Replace(@"\*", @"\w*") + suffix);
                         }
 
                         // Words of one term may be separated by any run of whitespace in the page.
