@@ -141,6 +141,21 @@ namespace NewGenViewer.Tests
         }
 
         [Fact]
+        public void SearchResults_ShowTwentyAPageAndPageOn()
+        {
+            var results = Enumerable.Range(0, 25).Select(i => new NewGenViewer.Search.SearchInfo("1", $"help/p{i}.html", $"Page {i:00}", $"Page {i:00}", "Topic", "Book", "", 1, false, false, false));
+            var browser = new SearchResultBrowser(results, new SearchSettings { SearchTerm = "pump" }, "js", "img", "en-us");
+            browser.GenerateResultsHtml();
+            Assert.Contains("Page 19", browser.Html);
+            Assert.DoesNotContain("Page 20", browser.Html);
+            Call(browser, "MyLinkClicked", "about:blank#next");
+            Assert.Contains("Page 24", browser.Html);
+            Assert.DoesNotContain("Page 19", browser.Html);
+            Call(browser, "MyLinkClicked", "about:blank#goto_1");
+            Assert.Contains("Page 00", browser.Html);
+        }
+
+        [Fact]
         public void Search_WithoutHitsOffersCorrectionsInTheAdvancedSearchPane()
         {
             Start(index: true);
