@@ -95,7 +95,7 @@ namespace Melmedex.UI.Toolkit
     {
         public Label() : this("") { }
 
-        public Label(string text) : base(new WF.Label { Text = text, AutoSize = true })
+        public Label(string text) : base(new WrappingLabel { Text = text, AutoSize = true })
         {
             Native.SizeChanged += (s, e) => SizeChanged?.Invoke(this, new SizeChangedEventArgs(Native.Height));
         }
@@ -103,6 +103,12 @@ namespace Melmedex.UI.Toolkit
         public event SizeChangedEventDelegate SizeChanged;
         public Alignment Alignment { set => UIThread.Do(() => ((WF.Label)Native).TextAlign = value == Alignment.Left ? SD.ContentAlignment.MiddleLeft : SD.ContentAlignment.TopLeft); }
         public Melmedex.Utilities.Color ForeColor { set => UIThread.Do(() => Native.ForeColor = value.Native); }
+
+        /// <summary>Wraps to the width it is laid out in, asking for none where it spans columns.</summary>
+        class WrappingLabel : WF.Label
+        {
+            public override SD.Size GetPreferredSize(SD.Size proposedSize) => TableLayoutPanel.Spanning(this, proposedSize, base.GetPreferredSize(proposedSize));
+        }
     }
 
     public class Button : Control
@@ -260,7 +266,7 @@ namespace Melmedex.UI.Toolkit
         readonly Dictionary<int, WF.Control> cells = new Dictionary<int, WF.Control>();
         WF.Padding cellPadding = new WF.Padding(3);
 
-        public TableLayoutPanel() : base(new WF.TableLayoutPanel())
+        public TableLayoutPanel() : base(new Grid())
         {
             Rows = new TableLayoutStyleCollection(this);
             Columns = new TableLayoutStyleCollection(this);
@@ -317,6 +323,19 @@ namespace Melmedex.UI.Toolkit
             return new SD.Size(widths.Sum(), heights.Sum()) + native.Padding.Size;
         }
 
+        /// <summary>
+        /// A label or table spanning columns asks for no width of its own when not bounded, so the
+        /// columns (and the window's first size) keep the widths of the controls beside it, a
+        /// percent column takes the rest and a long label wraps instead of widening the window.
+        /// </summary>
+        internal static SD.Size Spanning(WF.Control native, SD.Size proposedSize, SD.Size size) =>
+            proposedSize.Width <= 1 && native.Parent is WF.TableLayoutPanel table && table.GetColumnSpan(native) > 1 ? new SD.Size(0, size.Height) : size;
+
+        class Grid : WF.TableLayoutPanel
+        {
+            public override SD.Size GetPreferredSize(SD.Size proposedSize) => Spanning(this, proposedSize, base.GetPreferredSize(proposedSize));
+        }
+
         internal void Place(Control control, int row, int column, int rowSpan, int columnSpan)
         {
             int cell = row * 1000 + column;
@@ -326,6 +345,8 @@ namespace Melmedex.UI.Toolkit
             native.Margin = cellPadding;
             if (control is Label || control is Button || control is CheckBox) native.Anchor = WF.AnchorStyles.Top | WF.AnchorStyles.Left;
             else native.Dock = WF.DockStyle.Fill;
+            // A table in a table takes the size its own cells need.
+            if (control is TableLayoutPanel) native.AutoSize = true;
             Table.Controls.Add(native, column, row);
             Table.SetRowSpan(native, rowSpan);
             Table.SetColumnSpan(native, columnSpan);
