@@ -28,6 +28,17 @@ namespace NewGenViewer.Tests
         public ModelsTests()
         {
             lang = Path.Combine(root, "en-us");
+            CopyHelpSet(lang);
+            string config = Path.Combine(lang, "toc_config.xml");
+            File.WriteAllText(config, File.ReadAllText(config).Replace("</tree>", "<book path=\"book4\" visible=\"false\"/></tree>"));
+            Directory.CreateDirectory(Path.Combine(lang, "help", "book4"));
+            File.WriteAllText(Path.Combine(lang, "help", "book4", "toc.toc"), "<toc><book href=\"b4.html\" title2=\"Hidden\">Hidden Book</book></toc>");
+            model = new TOCModel(root, "en-us");
+        }
+
+        /// <summary>Copies the stand-in help set (copied to the test output under help/en-us) to lang.</summary>
+        internal static void CopyHelpSet(string lang)
+        {
             string source = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "help", "en-us");
             foreach (string file in Directory.GetFiles(source, "*", SearchOption.AllDirectories))
             {
@@ -35,11 +46,6 @@ namespace NewGenViewer.Tests
                 Directory.CreateDirectory(Path.GetDirectoryName(target));
                 File.Copy(file, target);
             }
-            string config = Path.Combine(lang, "toc_config.xml");
-            File.WriteAllText(config, File.ReadAllText(config).Replace("</tree>", "<book path=\"book4\" visible=\"false\"/></tree>"));
-            Directory.CreateDirectory(Path.Combine(lang, "help", "book4"));
-            File.WriteAllText(Path.Combine(lang, "help", "book4", "toc.toc"), "<toc><book href=\"b4.html\" title2=\"Hidden\">Hidden Book</book></toc>");
-            model = new TOCModel(root, "en-us");
         }
 
         public void Dispose()

@@ -37,13 +37,7 @@ namespace NewGenViewer.Tests
         public ViewsTests()
         {
             lang = Path.Combine(root, "en-us");
-            string source = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "help", "en-us");
-            foreach (string file in Directory.GetFiles(source, "*", SearchOption.AllDirectories))
-            {
-                string target = lang + file.Substring(source.Length);
-                Directory.CreateDirectory(Path.GetDirectoryName(target));
-                File.Copy(file, target);
-            }
+            ModelsTests.CopyHelpSet(lang);
             SettingsModel.SettingsDirectoryLocation = Path.Combine(root, "settings");
             NewGenViewerMVC.App.App.SetRemoteHelpPath(root, "v261");
         }
