@@ -92,6 +92,25 @@ namespace NewGenViewer.Tests
         }
 
         [Fact]
+        public void SpellAndAuto_LookUpEveryTermOfAHelpSetWhoseTermsShareTheirPrefixes()
+        {
+            // Every prefix of 1..1000 is a number of the page: the autocomplete index's terms are its words.
+            var words = Enumerable.Range(1, 1000).Select(n => n.ToString()).ToList();
+            string language = HelpSet("en-us", "pumps", string.Join(" ", words.Select(n => "unit " + n)));
+            string index = Build(language);
+            string spell = Path.Combine(language, "SpellCheckerIndex"), auto = Path.Combine(language, "AutoCompleteIndex");
+            Run("-operation", "SPELL", "-outputDir", spell, "-inputDir", index);
+            Run("-operation", "AUTO", "-outputDir", auto, "-inputDir", index);
+            var autoComplete = new AutoCompleteSuggestions(auto);
+            var spellChecker = new SpellCheckerSuggestions(spell);
+            foreach (string word in words)
+            {
+                Assert.Equal(word.Length >= 3, autoComplete.getSimilarWords(word, 5).Contains(word));
+                Assert.Equal(word, spellChecker.getSimilarWords(word, 5).FirstOrDefault());
+            }
+        }
+
+        [Fact]
         public void Merge_JoinsTwoIndexes()
         {
             string first = Build(HelpSet("one", "pumps", "A pump moves water."));
