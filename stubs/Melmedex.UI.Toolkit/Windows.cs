@@ -283,7 +283,8 @@ namespace Melmedex.UI.Toolkit
                 if (e.KeyCode == WF.Keys.Enter) EditTextFinalized?.Invoke(this, new ComboBoxEditTextFinalizedEventArgs(true));
             };
             Combo.Leave += (s, e) => EditTextFinalized?.Invoke(this, new ComboBoxEditTextFinalizedEventArgs(false));
-            Combo.SelectedIndexChanged += (s, e) => SelectionChanged?.Invoke(this, new ComboBoxSelectionChangedEventArgs());
+            // The user's picks only: Mono selects the item matching the text as the list opens.
+            Combo.ComboBox.SelectionChangeCommitted += (s, e) => SelectionChanged?.Invoke(this, new ComboBoxSelectionChangedEventArgs());
         }
 
         public event ComboBoxEditTextFinalizedEventDelegate EditTextFinalized;
