@@ -139,6 +139,8 @@ namespace Melmedex.UI.Toolkit.WebBrowser
                 font = view.Font;
                 Zoom();
             };
+            // Made at once, as Mono drops the colours of text set before the view's handle exists.
+            view.CreateControl();
             WebPage = new WebPage(new WebFrame(this));
             view.MouseUp += (s, e) =>
             {
@@ -220,6 +222,8 @@ namespace Melmedex.UI.Toolkit.WebBrowser
         internal HitTestResult HitTest(Point point)
         {
             int index = view.GetCharIndexFromPosition(point.Native);
+            // Mono gives the character boundary nearest the point, one on from a character's right half.
+            if (index > 0 && view.GetPositionFromCharIndex(index).X > point.X) index--;
             WebElement link = links.FirstOrDefault(l => index >= l.Bounds.Y && index < l.Bounds.Y + l.Bounds.Height);
             HtmlNode image = link?.Node.SelectSingleNode(".//img");
             WebElement element = image == null ? link : new WebElement(image, MainFrame, link.Bounds.Y, link.Bounds.Height);
