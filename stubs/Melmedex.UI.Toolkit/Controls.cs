@@ -334,6 +334,16 @@ namespace Melmedex.UI.Toolkit
         class Grid : WF.TableLayoutPanel
         {
             public override SD.Size GetPreferredSize(SD.Size proposedSize) => Spanning(this, proposedSize, base.GetPreferredSize(proposedSize));
+
+            /// <summary>
+            /// Lays out again once the change is over: Mono drops a layout asked for while the table
+            /// lays out, as when a label it sizes raises SizeChanged and the code resizes the window.
+            /// </summary>
+            protected override void OnSizeChanged(System.EventArgs e)
+            {
+                base.OnSizeChanged(e);
+                UIThread.Post(PerformLayout);
+            }
         }
 
         internal void Place(Control control, int row, int column, int rowSpan, int columnSpan)
