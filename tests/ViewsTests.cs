@@ -115,8 +115,9 @@ namespace NewGenViewer.Tests
             Assert.Equal("help/book2/p1.html", view.CurrentPage);
             Tabs.SelectedTab = Tabs.Tabs[0];
             Assert.Equal("help/book1/ch2.html", view.CurrentPage);
-            Tabs.CloseTab(Tabs.Tabs[1]);
+            Tabs.CloseTab();
             Assert.Single(Tabs.Tabs);
+            Assert.True(Tabs.SelectedTab.Control.Visible);
         }
 
         [Fact]

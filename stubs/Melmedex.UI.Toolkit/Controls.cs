@@ -504,7 +504,7 @@ namespace Melmedex.UI.Toolkit
     {
         WF.TabControl TabControl => (WF.TabControl)Native;
 
-        public TabControl2() : base(new WF.TabControl())
+        public TabControl2() : base(new Notebook())
         {
             Tabs = new NativeList<Tab2>(TabControl.TabPages);
             TabControl.SelectedIndexChanged += (s, e) => OnSelectedTabChanged(new SelectedTabChangedEventArgs());
@@ -521,6 +521,40 @@ namespace Melmedex.UI.Toolkit
         public Tab2 GetTabAtPoint(Point point) => Tabs.FirstOrDefault(t => t.HeaderBounds.Contains(point));
 
         protected virtual void OnSelectedTabChanged(SelectedTabChangedEventArgs args) => SelectedTabChanged?.Invoke(this, args);
+
+        class Notebook : WF.TabControl
+        {
+            /// <summary>
+            /// Mono removes the last page before it clears the selected index, and passing on the
+            /// focus that was in that page enters the tab control, which reads the page that is gone.
+            /// </summary>
+            protected override void OnEnter(System.EventArgs e)
+            {
+                if (TabCount > 0) base.OnEnter(e);
+            }
+
+            protected override WF.Control.ControlCollection CreateControlsInstance() => new Pages(this);
+
+            /// <summary>
+            /// Mono keeps the index of a removed selected page that was not the last one, so the
+            /// page that takes its place stays hidden and no selection change is raised.
+            /// </summary>
+            class Pages : ControlCollection
+            {
+                readonly Notebook tabs;
+
+                public Pages(Notebook tabs) : base(tabs) { this.tabs = tabs; }
+
+                public override void Remove(WF.Control value)
+                {
+                    bool replaced = IndexOf(value) == tabs.SelectedIndex && tabs.SelectedIndex < Count - 1;
+                    base.Remove(value);
+                    if (!replaced) return;
+                    ((WF.Control)tabs.SelectedTab).Visible = true;
+                    tabs.OnSelectedIndexChanged(System.EventArgs.Empty);
+                }
+            }
+        }
     }
 
     /// <summary>A borderless window with a picture and a line of text.</summary>
