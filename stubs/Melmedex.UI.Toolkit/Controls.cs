@@ -504,7 +504,7 @@ namespace Melmedex.UI.Toolkit
     {
         WF.TabControl TabControl => (WF.TabControl)Native;
 
-        public TabControl2() : base(new Notebook())
+        public TabControl2() : base(new Notebook { ShowToolTips = true })
         {
             Tabs = new NativeList<Tab2>(TabControl.TabPages);
             TabControl.SelectedIndexChanged += (s, e) => OnSelectedTabChanged(new SelectedTabChangedEventArgs());
