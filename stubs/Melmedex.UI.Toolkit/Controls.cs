@@ -19,10 +19,10 @@ namespace Melmedex.UI.Toolkit
         {
             Native = native;
             native.KeyDown += (s, e) => KeyDown?.Invoke(this, new KeyEventArgs(e));
-            // Key-ups and wheel turns also reach the toolkit controls that hold the one under the
-            // focus, as the code listens for them on its panels.
+            // Key-ups also reach the toolkit controls that hold the one under the focus, as the code
+            // listens for them on its panels; Mono passes wheel turns to each parent itself.
             native.KeyUp += (s, e) => Bubble(new KeyEventArgs(e), (c, a) => c.KeyUp?.Invoke(c, a));
-            native.MouseWheel += (s, e) => Bubble(new MouseEventArgs(native, e), (c, a) => c.MouseWheel?.Invoke(c, a));
+            native.MouseWheel += (s, e) => MouseWheel?.Invoke(this, new MouseEventArgs(native, e));
             native.MouseUp += (s, e) => OnMouseUp(new MouseEventArgs(native, e));
             native.FontChanged += (s, e) => FontChanged?.Invoke(this, new EventArgs());
             // Raised once the native change is over: a tab being removed shows and hides pages
