@@ -64,10 +64,13 @@ namespace Melmedex.UI.Toolkit
         /// <summary>Deferred, as the code disposes a dialog from inside its own click handler.</summary>
         public void Dispose() => UIThread.Post(Native.Dispose);
 
-        /// <summary>A panel can't hold the focus itself: it raises GotFocus, whose handlers pass it on.</summary>
+        /// <summary>
+        /// A panel can't hold the focus itself (Mono would give it the focus): it raises GotFocus,
+        /// whose handlers pass it on.
+        /// </summary>
         public virtual void Focus() => UIThread.Do(() =>
         {
-            if (!Native.Focus() && !Native.CanSelect) OnGotFocus(new EventArgs());
+            if (Native.CanSelect) Native.Focus(); else OnGotFocus(new EventArgs());
         });
 
         protected virtual void OnGotFocus(EventArgs args) => GotFocus?.Invoke(this, args);

@@ -80,7 +80,7 @@ namespace Melmedex.UI.Toolkit
         WF.TreeView Tree => (WF.TreeView)Native;
         TreeNode[] selection = new TreeNode[0];
 
-        public TreeView() : base(new WF.TreeView { HideSelection = false, FullRowSelect = true })
+        public TreeView() : base(new NativeTree { HideSelection = false, FullRowSelect = true })
         {
             Nodes = new TreeNodeCollection(Tree.Nodes);
             Tree.AfterSelect += (s, e) => SelectionMoved();
@@ -119,6 +119,15 @@ namespace Melmedex.UI.Toolkit
             TreeNode[] removed = selection;
             selection = now;
             SelectionChanged?.Invoke(this, new TreeViewSelectionChangedEventArgs(now, now, removed));
+        }
+
+        /// <summary>Mono selects the top node when a tree with none selected gets the focus.</summary>
+        class NativeTree : WF.TreeView
+        {
+            protected override void OnGotFocus(System.EventArgs e)
+            {
+                if (SelectedNode != null) base.OnGotFocus(e);
+            }
         }
     }
 }
