@@ -1,5 +1,6 @@
 // Stands in for the Melmedex UI toolkit, which can't be had: windows, dialogs, menus and tool
 // bars over Windows Forms.
+using System.Text.RegularExpressions;
 using Melmedex.UI.Toolkit.Base;
 using Melmedex.UI.Toolkit.Drawing;
 using WF = System.Windows.Forms;
@@ -190,6 +191,8 @@ namespace Melmedex.UI.Toolkit
             try
             {
                 Item.ShortcutKeys = (WF.Keys)keys;
+                // Mono names the digit keys D0 to D9 in the shortcut text.
+                Item.ShortcutKeyDisplayString = Regex.Replace(new WF.KeysConverter().ConvertToString(Item.ShortcutKeys), @"\bD(\d)$", "$1");
             }
             catch (System.ComponentModel.InvalidEnumArgumentException) { }
         });
