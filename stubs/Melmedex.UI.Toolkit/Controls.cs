@@ -19,10 +19,10 @@ namespace Melmedex.UI.Toolkit
         {
             Native = native;
             native.KeyDown += (s, e) => KeyDown?.Invoke(this, new KeyEventArgs(e));
-            // Key-ups and wheel turns also reach the toolkit controls that hold the one under the
-            // focus, as the code listens for them on its panels.
+            // Key-ups also reach the toolkit controls that hold the one under the focus, as the code
+            // listens for them on its panels; Mono passes wheel turns to each parent itself.
             native.KeyUp += (s, e) => Bubble(new KeyEventArgs(e), (c, a) => c.KeyUp?.Invoke(c, a));
-            native.MouseWheel += (s, e) => Bubble(new MouseEventArgs(native, e), (c, a) => c.MouseWheel?.Invoke(c, a));
+            native.MouseWheel += (s, e) => MouseWheel?.Invoke(this, new MouseEventArgs(native, e));
             native.MouseUp += (s, e) => OnMouseUp(new MouseEventArgs(native, e));
             native.FontChanged += (s, e) => FontChanged?.Invoke(this, new EventArgs());
             // Raised once the native change is over: a tab being removed shows and hides pages
@@ -64,10 +64,13 @@ namespace Melmedex.UI.Toolkit
         /// <summary>Deferred, as the code disposes a dialog from inside its own click handler.</summary>
         public void Dispose() => UIThread.Post(Native.Dispose);
 
-        /// <summary>A panel can't hold the focus itself: it raises GotFocus, whose handlers pass it on.</summary>
+        /// <summary>
+        /// A panel can't hold the focus itself (Mono would give it the focus): it raises GotFocus,
+        /// whose handlers pass it on.
+        /// </summary>
         public virtual void Focus() => UIThread.Do(() =>
         {
-            if (!Native.Focus() && !Native.CanSelect) OnGotFocus(new EventArgs());
+            if (Native.CanSelect) Native.Focus(); else OnGotFocus(new EventArgs());
         });
 
         protected virtual void OnGotFocus(EventArgs args) => GotFocus?.Invoke(this, args);
@@ -514,7 +517,7 @@ namespace Melmedex.UI.Toolkit
     {
         WF.TabControl TabControl => (WF.TabControl)Native;
 
-        public TabControl2() : base(new WF.TabControl())
+        public TabControl2() : base(new Notebook { ShowToolTips = true })
         {
             Tabs = new NativeList<Tab2>(TabControl.TabPages);
             TabControl.SelectedIndexChanged += (s, e) => OnSelectedTabChanged(new SelectedTabChangedEventArgs());
@@ -531,6 +534,40 @@ namespace Melmedex.UI.Toolkit
         public Tab2 GetTabAtPoint(Point point) => Tabs.FirstOrDefault(t => t.HeaderBounds.Contains(point));
 
         protected virtual void OnSelectedTabChanged(SelectedTabChangedEventArgs args) => SelectedTabChanged?.Invoke(this, args);
+
+        class Notebook : WF.TabControl
+        {
+            /// <summary>
+            /// Mono removes the last page before it clears the selected index, and passing on the
+            /// focus that was in that page enters the tab control, which reads the page that is gone.
+            /// </summary>
+            protected override void OnEnter(System.EventArgs e)
+            {
+                if (TabCount > 0) base.OnEnter(e);
+            }
+
+            protected override WF.Control.ControlCollection CreateControlsInstance() => new Pages(this);
+
+            /// <summary>
+            /// Mono keeps the index of a removed selected page that was not the last one, so the
+            /// page that takes its place stays hidden and no selection change is raised.
+            /// </summary>
+            class Pages : ControlCollection
+            {
+                readonly Notebook tabs;
+
+                public Pages(Notebook tabs) : base(tabs) { this.tabs = tabs; }
+
+                public override void Remove(WF.Control value)
+                {
+                    bool replaced = IndexOf(value) == tabs.SelectedIndex && tabs.SelectedIndex < Count - 1;
+                    base.Remove(value);
+                    if (!replaced) return;
+                    ((WF.Control)tabs.SelectedTab).Visible = true;
+                    tabs.OnSelectedIndexChanged(System.EventArgs.Empty);
+                }
+            }
+        }
     }
 
     /// <summary>A borderless window with a picture and a line of text.</summary>
