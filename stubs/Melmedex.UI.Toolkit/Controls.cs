@@ -538,12 +538,12 @@ namespace Melmedex.UI.Toolkit
         class Notebook : WF.TabControl
         {
             /// <summary>
-            /// Mono removes the last page before it clears the selected index, and passing on the
-            /// focus that was in that page enters the tab control, which reads the page that is gone.
+            /// Mono removes a selected last page before it moves the selected index, and passing on
+            /// the focus that was in that page enters the tab control, which reads the page that is gone.
             /// </summary>
             protected override void OnEnter(System.EventArgs e)
             {
-                if (TabCount > 0) base.OnEnter(e);
+                if (SelectedIndex < TabCount) base.OnEnter(e);
             }
 
             protected override WF.Control.ControlCollection CreateControlsInstance() => new Pages(this);
