@@ -16,6 +16,7 @@ using NewGenViewerMVC.Views.Controllers;
 using NewGenViewerMVC.Views.Views;
 using Xunit;
 using Size = Melmedex.UI.Toolkit.Drawing.Size;
+using WF = System.Windows.Forms;
 
 namespace NewGenViewer.Tests
 {
@@ -82,6 +83,24 @@ namespace NewGenViewer.Tests
             Assert.Equal(lang, TOCModel.BASE_HELP_PATH);
             Assert.Equal("introduction.html", view.CurrentPage);
             Assert.Contains("Welcome", PageText);
+        }
+
+        [Fact]
+        public void InvalidHelpCall_TheMessageNamesTheCall()
+        {
+            Start();
+            string shown = null;
+            var timer = new WF.Timer { Interval = 100 };
+            timer.Tick += (s, e) =>
+            {
+                WF.Form box = WF.Application.OpenForms.Cast<WF.Form>().Last();
+                shown = Field<string>(box, "msgbox_text");
+                timer.Stop();
+                box.Close();
+            };
+            timer.Start();
+            controller.ShowInvalidHelpCallMessage("NOPE:X");
+            Assert.Equal("'NOPE:X' is not a valid help call message.", shown);
         }
 
         [Fact]

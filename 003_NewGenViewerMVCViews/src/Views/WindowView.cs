@@ -482,7 +482,8 @@ namespace NewGenViewerMVC.Views.Views
 
         public void ShowInvalidHelpCallMessage(string input)
         {
-            ShowMessageBox(HelpViewerViewStrings.InvalidHelpCallMessage, HelpViewerViewStrings.InvalidHelpCallMessage, MessageBoxType.Warning, MessageBoxButtons.OK);
+            string message = string.Format(HelpViewerViewStrings.InvalidHelpCallMessage, input);
+            ShowMessageBox(message, message, MessageBoxType.Warning, MessageBoxButtons.OK);
         }
 
         private void control_OnGoToUniquePageIDClicked(object sender)
