@@ -151,6 +151,7 @@ namespace NewGenViewer.Tests
             Assert.Equal(3, Tabs.Tabs.Count);
             Assert.Equal("help/book1/ch1.html", view.CurrentPage);
             Assert.Contains("id='Highlight1'", PageText);
+            Assert.Contains("<a title=\"Next hit\" href=\"findInPage:next\">", PageText);
         }
 
         [Fact]

@@ -656,8 +656,8 @@ namespace NewGenViewerMVC.Controls
 		    {
            		// These links use the findInPage scheme handled in htmlBrowser_LinkClicked.
            		string image = @"<a title=""{0}"" href=""findInPage:{2}""><img src=""{1}"" alt=""{0}"" height=""25"" style=""vertical-align:bottom;"" /></a>";
-           		string NextHighlighted  = string.Format(image, HelpViewerControlStrings.PreviousHit, Path.Combine(graphicsPath, "down.png"), "next");
-           		string PrevHighlighted = string.Format(image, HelpViewerControlStrings.NextHit, Path.Combine(graphicsPath, "up.png"), "prev");
+           		string NextHighlighted  = string.Format(image, HelpViewerControlStrings.NextHit, Path.Combine(graphicsPath, "down.png"), "next");
+           		string PrevHighlighted = string.Format(image, HelpViewerControlStrings.PreviousHit, Path.Combine(graphicsPath, "up.png"), "prev");
            		numberHighlightedMatches = string.Format("{0} {1} {2} {3}", NextHighlighted, PrevHighlighted, HelpViewerControlStrings.HitsFound, model.MaxHighlightTerms);
 		    }
 		    else if (highlightTerms != null && highlightTerms.Count > 0)
