@@ -528,9 +528,15 @@ namespace NewGenViewerMVC.Views.Views
         /// </summary>
         private void control_OnFeedbackClicked(object sender)
         {
-            string url = @"mailto:docfeedback@docs.example?Subject='Doc Feedback'";
-            // On Unix the mail link is opened with xdg-open, with LD_LIBRARY_PATH cleared for that
-            // process. Other platforms start the mailto link through the shell.
+            OpenExternally(@"mailto:docfeedback@docs.example?Subject='Doc Feedback'");
+        }
+
+        /// <summary>
+        /// Opens a link or file outside the viewer: on Unix with xdg-open, with LD_LIBRARY_PATH
+        /// cleared for that process; other platforms start it through the shell.
+        /// </summary>
+        private void OpenExternally(string url)
+        {
             if (Environment.OSVersion.Platform == PlatformID.Unix)
             {
                 Process p = new Process();
@@ -602,7 +608,7 @@ namespace NewGenViewerMVC.Views.Views
             }
             else
             {
-                System.Diagnostics.Process.Start(page.RelativePath);
+                OpenExternally(page.RelativePath);
             }
 
         }
@@ -641,7 +647,7 @@ namespace NewGenViewerMVC.Views.Views
                 }
                 else
                 {
-                    System.Diagnostics.Process.Start(path);
+                    OpenExternally(path);
                 }
             }
         }
@@ -1689,7 +1695,7 @@ namespace NewGenViewerMVC.Views.Views
             // raised.
             try
             {
-                System.Diagnostics.Process.Start(path);
+                OpenExternally(path);
             } catch(Exception)
             {
                 ShowMessageBox(HelpViewerViewStrings.ErrorLaunchingVideo, HelpViewerViewStrings.VideoError, MessageBoxType.Error, MessageBoxButtons.OK);
