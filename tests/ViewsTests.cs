@@ -16,6 +16,7 @@ using NewGenViewerMVC.Views.Controllers;
 using NewGenViewerMVC.Views.Views;
 using Xunit;
 using Size = Melmedex.UI.Toolkit.Drawing.Size;
+using WF = System.Windows.Forms;
 
 namespace NewGenViewer.Tests
 {
@@ -85,6 +86,24 @@ namespace NewGenViewer.Tests
         }
 
         [Fact]
+        public void InvalidHelpCall_TheMessageNamesTheCall()
+        {
+            Start();
+            string shown = null;
+            var timer = new WF.Timer { Interval = 100 };
+            timer.Tick += (s, e) =>
+            {
+                WF.Form box = WF.Application.OpenForms.Cast<WF.Form>().Last();
+                shown = Field<string>(box, "msgbox_text");
+                timer.Stop();
+                box.Close();
+            };
+            timer.Start();
+            controller.ShowInvalidHelpCallMessage("NOPE:X");
+            Assert.Equal("'NOPE:X' is not a valid help call message.", shown);
+        }
+
+        [Fact]
         public void TableOfContents_SelectingANodeOpensItsPageWithBreadcrumbAndHistory()
         {
             Start();
@@ -133,6 +152,7 @@ namespace NewGenViewer.Tests
             Assert.Equal(3, Tabs.Tabs.Count);
             Assert.Equal("help/book1/ch1.html", view.CurrentPage);
             Assert.Contains("id='Highlight1'", PageText);
+            Assert.Contains("<a title=\"Next hit\" href=\"findInPage:next\">", PageText);
         }
 
         [Fact]
