@@ -554,9 +554,9 @@ namespace Melmedex.UI.Toolkit
             /// </summary>
             class Pages : ControlCollection
             {
-                readonly Notebook tabs;
+                Notebook tabs => (Notebook)Owner;
 
-                public Pages(Notebook tabs) : base(tabs) { this.tabs = tabs; }
+                public Pages(Notebook tabs) : base(tabs) { }
 
                 public override void Remove(WF.Control value)
                 {
