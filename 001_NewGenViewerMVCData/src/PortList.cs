@@ -101,7 +101,9 @@ namespace NewGenViewerMVC.Data
 		/// <returns>An enumeration of port/pid pairs</returns>
 		public IEnumerable<KeyValuePair<int, string>> ListPorts()
 		{
-			// Unlike the other readers this throws when the file does not exist.
+			// Like the other readers this yields nothing when the file does not exist.
+			if (!FileExists)
+				yield break;
 			using (StreamReader sr = new StreamReader(portFileName))
 			{
 				string line;
