@@ -54,9 +54,9 @@ namespace NewGenViewerMVC.Models
             {
                 try
                 {
-                    string mergeToJSON = String.Empty;
-                    // If the target has no annotations for this page, the empty string is stored
-                    // for that key.
+                    string mergeToJSON = mergeFromAnnon.Value;
+                    // If the target has no annotations for this page, the imported annotations are
+                    // stored as they are for that key.
                     if (mergeToAnnons.ContainsKey(mergeFromAnnon.Key))
                     {
                         mergeToJSON = MergeJSONData(mergeToAnnons[mergeFromAnnon.Key], mergeFromAnnon.Value);
