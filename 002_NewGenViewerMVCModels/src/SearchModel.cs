@@ -93,18 +93,21 @@ namespace NewGenViewerMVC.Models
         /// </summary>
         string FixSynonyms(string term)
         {
-            foreach (string searchTerm in term.Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries))
+            string[] words = term.Split(new char[] { ' ' });
+            for (int i = 0; i < words.Length; i++)
             {
-                string term1 = searchTerm;
+                string term1 = words[i];
+                if (term1.Length == 0)
+                    continue;
                 IEnumerable<string> lookUpSynonyms = _synonyms.Where(s => s.Key.Split(new char[] { ',' }).Any(spliterm => spliterm.Equals(term1.ToLower()))).Select(s => s.Value);
                 if (lookUpSynonyms.Any())
                 {
-                    // string.Replace swaps every occurrence of the word, including inside longer
-                    // words.
-                    term = term.Replace(searchTerm, lookUpSynonyms.First());
+                    // Only this whole word is swapped; other words and earlier groups stay as they
+                    // are.
+                    words[i] = lookUpSynonyms.First();
                 }
             }
-            return term;
+            return string.Join(" ", words);
         }
 
         public IEnumerable<NewGenViewer.Search.SearchInfo> SearchResults
