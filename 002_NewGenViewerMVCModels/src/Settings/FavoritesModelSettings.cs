@@ -15,6 +15,8 @@ namespace NewGenViewerMVC.Models.Settings
             this.fileName = "Favorites.xml";
             this.version = version;
             LoadSettings();
+            // Reading Favorites fills the lists that AddFavorite and Remove change.
+            _ = Favorites;
         }
 
         public Dictionary<string, string> Favorites
@@ -67,6 +69,10 @@ namespace NewGenViewerMVC.Models.Settings
         public void Remove(string favoriteToRemove)
         {
             int indexToRemove = favorites.IndexOf(favoriteToRemove);
+            if (indexToRemove < 0)
+            {
+                return;
+            }
             favorites.RemoveAt(indexToRemove);
             favoritesNames.RemoveAt(indexToRemove);
             StoreFavorites();
