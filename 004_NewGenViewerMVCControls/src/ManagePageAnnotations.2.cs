@@ -99,9 +99,10 @@ namespace NewGenViewerMVC.Controls
 			tvAnnotationList.SelectionChanged += tvAnnotationList_SelectionChanged;
 			txtAnnotation.TextChanged += txtAnnotation_TextChanged;
 
-			// Selecting the first node fills the note box; First throws if the page has no
+			// Selecting the first node fills the note box; nothing is selected if the page has no
 			// annotations.
-			tvAnnotationList.SelectNodes(new TreeNode[] { tvAnnotationList.Nodes.First() });
+			if (tvAnnotationList.Nodes.Any())
+				tvAnnotationList.SelectNodes(new TreeNode[] { tvAnnotationList.Nodes.First() });
 
 			Add(tlpMain);
 
