@@ -637,6 +637,7 @@ namespace NewGenViewerMVC.Controls
             if (RequsetFilter != null)
             {
                 searchResults = RequsetFilter(this, SearchTerm, searchSettings).ToList();
+                CurrentId = 0;
                 GenerateResultsHtml();
             }
         }
