@@ -266,6 +266,10 @@ namespace NewGenViewerMVC.Controls
                         int clickedItem = 0; Int32.TryParse(clickId, out clickedItem);
 
                         SearchInfo selected = searchResults.Skip(clickedItem).Take(1).FirstOrDefault();
+                        if (selected == null)
+                        {
+                            break;
+                        }
                         Melmedex.UI.Toolkit.DataObject data = new Melmedex.UI.Toolkit.DataObject();
                         data.SetText(selected.Path);
                         Clipboard.SetDataObject(data);
@@ -818,6 +822,7 @@ namespace NewGenViewerMVC.Controls
                 // Without a handler nothing is re-rendered, although the filters in searchSettings
                 // have already been replaced.
                 this.searchResults = this.RequsetFilter(this, this.SearchTerm, this.searchSettings).ToList();
+                this.CurrentId = 0;
                 this.GenerateResultsHtml();
             }
         }
