@@ -131,9 +131,9 @@ namespace NewGenViewerMVC.Controls
             buttonsLayout.Columns.Add(Melmedex.UI.Toolkit.TableLayoutSizeType.AutoSize, 10);
             // Reset, Save and Later go in columns 1 to 3 of the button strip. Column 0 takes the
             // rest of the width, which pushes the buttons to the right.
-            buttonsLayout.Controls.Add(this.btnReset, 1, 2);
-            buttonsLayout.Controls.Add(this.btnSave, 1, 3);
-            buttonsLayout.Controls.Add(this.btnSpecifyLater, 1, 4);
+            buttonsLayout.Controls.Add(this.btnReset, 0, 1);
+            buttonsLayout.Controls.Add(this.btnSave, 0, 2);
+            buttonsLayout.Controls.Add(this.btnSpecifyLater, 0, 3);
             this.layout.Controls.Add(buttonsLayout, 4, 1, 1, 2);
             // The dialog tracks the label's height rather than the layout's, so its height changes
             // only when message text wraps to more or fewer lines.
