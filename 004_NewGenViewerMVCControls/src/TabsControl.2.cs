@@ -757,9 +757,7 @@ namespace NewGenViewerMVC.Controls
         
         public void CloseAllTabs()
         {
-            // Tabs are removed only when a page leave handler is subscribed; without one, the
-            // all-closed event is still raised while the tabs stay open.
-            if (PageLeave != null)
+            if (Tabs.Count > 0)
             {
                 // Removal runs from the end so indexes of unvisited tabs stay valid; only the
                 // selected tab reports page leave.

@@ -1064,7 +1064,7 @@ namespace NewGenViewerMVC.Controls
         /// </summary>
         public void CloseAllTabs()
         {
-            if (PageLeave != null)
+            if (this.Tabs.Count > 0)
             {
                 // Tabs are removed from the end so the indexes still to be visited stay valid.
                 // Only the selected tab gets PageLeave, because every hidden tab already reported
