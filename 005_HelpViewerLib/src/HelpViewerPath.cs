@@ -26,9 +26,9 @@ namespace HelpViewer.Lib
             // check for UNC file paths
             if (Path.GetDirectoryName(filePath).StartsWith(@"\\"))
             {
-                // UNC paths get forward slashes but no file: prefix, so \\host\share\a.htm becomes
-                // //host/share/a.htm. Other paths are prefixed without slash conversion.
-                return filePath.Replace(@"\", "/");
+                // UNC paths get forward slashes and a file: prefix, so \\host\share\a.htm becomes
+                // file://host/share/a.htm. Other paths are prefixed without slash conversion.
+                return "file:" + filePath.Replace(@"\", "/");
             }
             // standard filepath
             return "file:///" + filePath;
