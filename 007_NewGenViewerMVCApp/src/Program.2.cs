@@ -97,11 +97,9 @@ namespace NewGenViewerMVC.App
                         // another session never matches.
                         int port = Program.CheckForCurrentSession(sessionID, logger);
 
-                        // With --quiet a found port is not reused here; a new server is started on
-                        // another free port in the range instead.
-                        if (port != -1 && !cli.OptionExists("--quiet"))
+                        if (port != -1)
                         {
-                            Console.WriteLine(port);
+                            if (!cli.OptionExists("--quiet")) Console.WriteLine(port);
                             Environment.Exit(0);
                         }
 
@@ -201,7 +199,7 @@ namespace NewGenViewerMVC.App
                        }
                         else process.StartInfo.FileName = assembly.Location;
 
-                        process.StartInfo.Arguments = String.Join(" ", arguements.ToArray());
+                        process.StartInfo.Arguments = String.Join(" ", arguements.ConvertAll<String>(QuoteArgument).ToArray());
                         process.StartInfo.RedirectStandardOutput = true;
                         process.StartInfo.UseShellExecute = false;
 
@@ -324,6 +322,26 @@ namespace NewGenViewerMVC.App
         private static void Log(ILogger logger, String message)
         {
             if (logger != null) logger.WriteLine(string.Format("ThreadId {0}: {1}", Thread.CurrentThread.ManagedThreadId, message));
+        }
+
+        private static String QuoteArgument(String arg)
+        {
+            // Arguments with whitespace are wrapped in quotes so the child receives them whole;
+            // backslashes before a quote are doubled and embedded quotes are escaped.
+            if (arg.IndexOfAny(new char[] { ' ', '\t' }) == -1) return arg;
+            System.Text.StringBuilder sb = new System.Text.StringBuilder("\"");
+            int slashes = 0;
+            foreach (char c in arg)
+            {
+                if (c == '\\') { slashes++; continue; }
+                if (c == '"') sb.Append('\\', slashes * 2 + 1);
+                else sb.Append('\\', slashes);
+                sb.Append(c);
+                slashes = 0;
+            }
+            sb.Append('\\', slashes * 2);
+            sb.Append('"');
+            return sb.ToString();
         }
 
         /// <summary>
