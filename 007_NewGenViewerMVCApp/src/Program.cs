@@ -94,7 +94,7 @@ namespace NewGenViewerMVC.App
             // LD_LIBRARY_PATH is blanked for runwb2 so that runwb2 sets the library environment
             // for Qt itself, rather than inheriting this process's value.
             runwb2Process.StartInfo.EnvironmentVariables["LD_LIBRARY_PATH"] = "";
-            runwb2Process.StartInfo.Arguments = string.Join(" ", newArgs);
+            runwb2Process.StartInfo.Arguments = string.Join(" ", newArgs.ConvertAll(QuoteArg));
             runwb2Process.StartInfo.RedirectStandardOutput = true;
             runwb2Process.StartInfo.UseShellExecute = false;
             try
@@ -273,9 +273,9 @@ namespace NewGenViewerMVC.App
                 string serverID = cli.GetOptionArg("--sessionID");
                 // An existing live server for this session is reused before anything is launched.
                 int activeSessionPort = CheckForCurrentSession(serverID, logger);
-                if (activeSessionPort != -1 && !cli.OptionExists("--quiet"))
+                if (activeSessionPort != -1)
                 {
-                    Console.WriteLine(activeSessionPort);
+                    if (!cli.OptionExists("--quiet")) Console.WriteLine(activeSessionPort);
                     Environment.Exit(0);
                 }
 
@@ -334,7 +334,7 @@ namespace NewGenViewerMVC.App
 
                     Process childProcess = new Process();
                     childProcess.StartInfo.FileName = path;
-                    childProcess.StartInfo.Arguments = string.Join(" ", newArgs.ToArray());
+                    childProcess.StartInfo.Arguments = string.Join(" ", newArgs.ConvertAll(QuoteArg).ToArray());
                     // The child's output is decoded as UTF-8.
                     childProcess.StartInfo.StandardOutputEncoding = Encoding.UTF8;
                     childProcess.StartInfo.RedirectStandardOutput = true;
@@ -526,6 +526,24 @@ namespace NewGenViewerMVC.App
             }
 
             return foundPort;
+        }
+
+        private static string QuoteArg(string arg)
+        {
+            if (arg.IndexOfAny(new[] { ' ', '\t' }) == -1) return arg;
+            StringBuilder sb = new StringBuilder("\"");
+            int backslashes = 0;
+            foreach (char c in arg)
+            {
+                if (c == '\\') { backslashes++; continue; }
+                if (c == '"') sb.Append('\\', backslashes * 2 + 1);
+                else sb.Append('\\', backslashes);
+                sb.Append(c);
+                backslashes = 0;
+            }
+            sb.Append('\\', backslashes * 2);
+            sb.Append('"');
+            return sb.ToString();
         }
 
         private static void Log(ILogger logger, string message)
