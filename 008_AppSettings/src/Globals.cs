@@ -204,7 +204,7 @@ namespace AppSettings
         /// <param name="code"></param>
         public static void setCurrentLanguageByCode(string code)
         {
-            string leftCode = getLeftLanguageCode(code);
+            string leftCode = NormalizeLanguageCode(code) ?? getLeftLanguageCode(code);
             if (Languages.ContainsKey(code))
             {
                 _currentLanguageName = getLanguageNameFromCode(code);
