@@ -282,9 +282,10 @@ namespace HelpViewer.Indexer
 						// Spell Check Index for Help Viewer
 						ShowMessage(string.Format(HelpViewerIndexerStrings.BuildSpellCheckIndex, spellCheckDirectory, tocDirectory), quiet);
 
-						// The spell-check directory must already exist here, because
-						// Directory.Delete throws on a missing path and stops the run.
-						Directory.Delete(spellCheckDirectory, true);
+						// Any existing spell-check directory is removed before it is recreated
+						// empty.
+						if (Directory.Exists(spellCheckDirectory))
+							Directory.Delete(spellCheckDirectory, true);
 						Directory.CreateDirectory(spellCheckDirectory);
 
 						// The spell and auto-complete indexes read from the merged index, so they
@@ -361,7 +362,7 @@ namespace HelpViewer.Indexer
 								// Video paths are made relative to the folder of the page that
 								// embeds them. Each video also takes the page's book, breadcrumb,
 								// chapter, physics and topic.
-								var baseDirectory = Path.GetDirectoryName(helpFile.RelativePath);
+								var baseDirectory = string.IsNullOrEmpty(helpFile.RelativePath) ? string.Empty : (Path.GetDirectoryName(helpFile.RelativePath) ?? string.Empty);
 
 								foreach (var video in helpFile.Videos)
 								{
@@ -398,7 +399,7 @@ namespace HelpViewer.Indexer
 		{
 			// Gathers every TOC entry with exactly this location, including the fragment. Their
 			// values are then combined without duplicates, in first-seen order.
-			var tocElements = flatTocList.Where(n => n.FileLocation.Equals(filepath)).ToList();
+			var tocElements = flatTocList.Where(n => string.Equals(n.FileLocation, filepath)).ToList();
 
 			// The array has six slots but only slots 0 to 4 are filled, so slot 5 stays null.
 			var returnObject = new List<string>[6];
