@@ -64,6 +64,7 @@ namespace HelpViewer.ToolkitExtensions
 
             this.Nodes.Clear();
             this.FlattenedNodes.Clear();
+            this.hiddenNodes.Clear();
 
             //No help found specifically for this page
             if (!bindings.Any())
@@ -104,7 +105,7 @@ namespace HelpViewer.ToolkitExtensions
             foreach (TreeViewBinding binding in bindings)
             {
                 // The selected book is never hidden, so the current selection survives.
-                if (selectedNode == null || selectedNode.Binding.BindingID != binding.BindingID)
+                if (selectedNode == null || selectedNode.Binding == null || selectedNode.Binding.BindingID != binding.BindingID)
                 {
                     HelpViewerTreeNode node = this.FlattenedNodes.Find(n => n.Text == binding.Title && n.Tag == binding);
                     if (!this.hiddenNodes.Contains(node) && node != null)
