@@ -107,6 +107,7 @@ namespace ToolsCommonLibrary
 
         public void LoadAllMELMEDEXUsers()
         {
+            m_AllMELMEDEXUsers.Clear();
             DirectoryEntry entry = new DirectoryEntry(); // default is AD
             entry.AuthenticationType = AuthenticationTypes.Secure;
             DirectorySearcher Search = new DirectorySearcher(entry);
@@ -203,16 +204,20 @@ namespace ToolsCommonLibrary
                 DirectoryEntry oDE = createDirectoryEntry();
                 
                 DirectorySearcher oDS = new DirectorySearcher(oDE);
-                oDS.Filter = "(cn=" + escapeLdapFilterValue(username) + ")";
+                oDS.Filter = "(sAMAccountName=" + escapeLdapFilterValue(username) + ")";
                 SearchResult oDSResult = oDS.FindOne();
                 if (oDSResult != null)
                 {
                     ResultPropertyCollection memberList = oDSResult.Properties;
                     foreach (String propertyname in memberList.PropertyNames)
                     {
+                        if (!String.Equals(propertyname, "memberof", StringComparison.OrdinalIgnoreCase))
+                            continue;
                         foreach (object resultVal in memberList[propertyname])
                         {
-                            if (resultVal.ToString().Contains(groupName))
+                            String groupDn = resultVal.ToString();
+                            if (groupDn.Equals(groupName, StringComparison.OrdinalIgnoreCase) ||
+                                groupDn.StartsWith("CN=" + groupName + ",", StringComparison.OrdinalIgnoreCase))
                             {
 
                                 return true;
@@ -268,10 +273,11 @@ namespace ToolsCommonLibrary
         ArrayList m_AllMELMEDEXUsersInGroup = null;
         public void GetAllMELMEDEXUsersFromGroup(String group)
         {
+            m_AllMELMEDEXUsersInGroup.Clear();
             LoadAllMELMEDEXUsers();
             foreach (MELMEDEXUser user in m_AllMELMEDEXUsers)
             {
-                if (IsUserInGroup(user.DisplayName, group))
+                if (IsUserInGroup(user.UserName, group))
                 {
                     m_AllMELMEDEXUsersInGroup.Add(user);
                 }
