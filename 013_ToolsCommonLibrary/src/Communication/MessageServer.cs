@@ -91,7 +91,10 @@ namespace ToolsCommonLibrary.Communication
                 numClients++;
                 Log(threadId, "Connection started - Number of clients: " + numClients);
 
-                StartNewListenerThread();
+                if (numClients < numThreads)
+                {
+                    StartNewListenerThread();
+                }
 
                 while (pipe.IsConnected)
                 {
@@ -134,13 +137,21 @@ namespace ToolsCommonLibrary.Communication
                         var error = Encoding.UTF8.GetBytes(ex.Message);
                         if (pipe.IsConnected)
                         {
-                            Log(threadId, string.Format("Sending error to client \"{0}\"", ex.Message));
-                            pipe.Write(error, 0, error.Length);
-                            if (!started)
+                            try
                             {
+                                Log(threadId, string.Format("Sending error to client \"{0}\"", ex.Message));
+                                pipe.Write(error, 0, error.Length);
+                                if (!started)
+                                {
+                                    break;
+                                }
+                                pipe.WaitForPipeDrain();
+                            }
+                            catch (IOException)
+                            {
+                                Log(threadId, "Client disconnected before the error could be sent");
                                 break;
                             }
-                            pipe.WaitForPipeDrain();
                         }
                     }
                 }
@@ -153,6 +164,12 @@ namespace ToolsCommonLibrary.Communication
                     processor.Shutdown();
                 }
                 Log(threadId, "Client disconnected - Number of connections " + numClients);
+            }
+
+            // no listener was started while the server was full, so start one now
+            if (started && numClients == numThreads - 1)
+            {
+                StartNewListenerThread();
             }
         }
 
