@@ -42,6 +42,11 @@ namespace ToolsCommonLibrary.Communication
         public int Start()
         {
             var port = this.findPort();
+            if (port == -1)
+            {
+                return port;
+            }
+
             StartNewListenerThread();
             started = true;
             return port;
