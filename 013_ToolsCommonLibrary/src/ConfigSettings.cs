@@ -85,7 +85,7 @@ namespace ToolsCommonLibrary
 				if ( null != data )
 					return (string) data;
 				else
-					return Environment.ExpandEnvironmentVariables("%TEMP%");
+					return Path.GetTempPath();
 			}
 			set
 			{
@@ -270,7 +270,7 @@ namespace ToolsCommonLibrary
 				if (null != data)
 					return (string) data;
 				else
-					return Environment.ExpandEnvironmentVariables("%TEMP%");
+					return Path.GetTempPath();
 			}
 			set
 			{

@@ -401,7 +401,7 @@ namespace ToolsCommonLibrary
         {
             recordpath = directory;
             if( !Path.IsPathRooted(recordpath) )
-                recordpath = Path.Combine( Environment.GetEnvironmentVariable("TEMP"), directory);
+                recordpath = Path.Combine( Path.GetTempPath(), directory);
 
             if (!Directory.Exists(recordpath))
                 Directory.CreateDirectory(recordpath);
