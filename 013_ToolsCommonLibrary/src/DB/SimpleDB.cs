@@ -111,16 +111,22 @@ namespace ToolsCommonLibrary.DB
 
             SimpleDBResult results = new SimpleDBResult();
 
-            while (reader.Read())
+            try
             {
-                SimpleDBRow row = new SimpleDBRow();
-                for (int i = 0; i < reader.FieldCount; i++)
+                while (reader.Read())
                 {
-                    row.AddColumn(reader.GetName(i), reader.GetValue(i));
+                    SimpleDBRow row = new SimpleDBRow();
+                    for (int i = 0; i < reader.FieldCount; i++)
+                    {
+                        row.AddColumn(reader.GetName(i), reader.GetValue(i));
+                    }
+                    results.AddRow(row);
                 }
-                results.AddRow(row);
             }
-            reader.Close();
+            finally
+            {
+                reader.Close();
+            }
 
             return results;
         }
@@ -161,11 +167,17 @@ namespace ToolsCommonLibrary.DB
 
             int results = 0;
             //get back only a single value
-            if (reader.Read())
+            try
             {
-                results = reader.GetInt32(0);
+                if (reader.Read())
+                {
+                    results = reader.GetInt32(0);
+                }
             }
-            reader.Close();
+            finally
+            {
+                reader.Close();
+            }
 
             return results;
         }
