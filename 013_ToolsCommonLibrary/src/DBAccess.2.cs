@@ -107,6 +107,7 @@ namespace ToolsCommonLibrary
 			this.theDataBase = dataBase;
 			this.theServer = server;
 			this.theUser = userName;
+			this.thePassword = password;
 
 			MySqlConnectionStringBuilder cb = new MySqlConnectionStringBuilder();
 			cb.Pooling = true;
@@ -189,7 +190,7 @@ namespace ToolsCommonLibrary
 				if (value == null)
 					throw new System.Data.NoNullAllowedException();
 				this.theDataBase = value;
-				this.SetConnection(theServer, theDataBase, theUser);
+				this.SetConnection(theServer, theDataBase, theUser, thePassword);
 			}
 		}
 		#endregion
@@ -302,6 +303,8 @@ namespace ToolsCommonLibrary
 					command.Append(paramName);
 					if ( dataRow[key].GetType().Name == "Boolean" )
 						parameters.Add(new MySqlParameter(paramName, (object)Convert.ToInt32(dataRow[key]).ToString()));
+					else if ( dataRow[key] is DateTime || dataRow[key] is decimal || dataRow[key] is double || dataRow[key] is float )
+						parameters.Add(new MySqlParameter(paramName, dataRow[key]));
 					else
 						parameters.Add(new MySqlParameter(paramName, (object)dataRow[key].ToString()));
 				}
