@@ -104,6 +104,7 @@ namespace ToolsCommonLibrary
             SoapFormatter soapFormatter = new SoapFormatter();
             Hashtable htdatarec;
 
+            whereClause = (Hashtable)whereClause.Clone();
             foreach (string s in GenerateListOfRecords(tableName, whereClause))
             {
                 whereClause.Remove("ID");
@@ -119,13 +120,13 @@ namespace ToolsCommonLibrary
                     if (sVal != null && sVal.Contains("*"))
                     {
                         Regex r = new Regex("^" + sVal.Replace("*", ".[^\\n]*"));
-                        if (!r.IsMatch((string)htdatarec[key.ToUpper()]))
+                        if (!r.IsMatch((string)htdatarec[key.ToUpper()] ?? ""))
                         {
                             deleterec = false;
                             break;
                         }
                     }
-                    else if (!htdatarec[key.ToUpper()].Equals(whereClause[key]))
+                    else if (!Equals(htdatarec[key.ToUpper()], whereClause[key]))
                     {
                         deleterec = false;
                         break;
@@ -173,14 +174,15 @@ namespace ToolsCommonLibrary
 
         public IDBAccessRecord UpdateTableRow(string tableName, IDBAccessRecord dataRow, Hashtable whereClause)
         {
-            var rows = GenerateListOfRecords(tableName, whereClause);
+            var match = Select(tableName, whereClause).FirstOrDefault();
+            var rows = match == null ? new string[0] : GenerateListOfRecords(tableName, new Hashtable { { "ID", match["ID"] } });
             if (rows.Length == 0)
             {
                 return InsertTableRow(tableName, dataRow);
             }
             else
             {
-                dataRow["ID"] = whereClause["ID"];
+                dataRow["ID"] = match["ID"];
 
                 File.Delete(rows[0]);
 
@@ -200,6 +202,7 @@ namespace ToolsCommonLibrary
             SoapFormatter soapFormatter = new SoapFormatter();
 
             Hashtable hTable;
+            whereClause = (Hashtable)whereClause.Clone();
             foreach (string file in GenerateListOfRecords(tableName, whereClause))
             {
                 whereClause.Remove("ID");
@@ -228,11 +231,11 @@ namespace ToolsCommonLibrary
                                     break;
                                 case "=":
                                 case "==":
-                                    if (hTable[key.ToUpper()] != compArray[1])
+                                    if (!Equals(hTable[key.ToUpper()], compArray[1]))
                                         match = false;
                                     break;
                                 case "!=":
-                                    if (hTable[key.ToUpper()] == compArray[1])
+                                    if (Equals(hTable[key.ToUpper()], compArray[1]))
                                         match = false;
                                     break;
                                 case ">":
