@@ -27,8 +27,17 @@ namespace ToolsCommonLibrary
 	        {
 		        end = end.AddDays(-2);
 	        }
+	        if (end < start)
+	        {
+		        return 0;
+	        }
 	        TimeSpan caltotalDays = end.Subtract(start.AddDays(-1));
-	        return caltotalDays.Days - (caltotalDays.Days/7) * 2;
+	        int weekDays = caltotalDays.Days - (caltotalDays.Days/7) * 2;
+	        if (caltotalDays.Days % 7 != 0 && end.DayOfWeek < start.DayOfWeek)
+	        {
+		        weekDays -= 2;
+	        }
+	        return weekDays;
         }//public static int NumberOfWeekDays
     }//class DateTimeOps
 }//namespace ToolsCommonLibrary
