@@ -42,6 +42,10 @@ namespace ToolsCommonLibrary
             {
                 return false;
             }
+            catch (ArgumentException)
+            {
+                return false;
+            }
         }
 
         public static String SendHTMLMail(String To, string From, string CC, string BCC, string Subject, string Body)
@@ -207,6 +211,10 @@ namespace ToolsCommonLibrary
             {
                 System.Console.Out.WriteLine("error sending email " + e.Message);
                 return e.Message;
+            }
+            finally
+            {
+                _email.Dispose();
             }
         }
 
