@@ -31,7 +31,7 @@ namespace ToolsCommonLibrary
             else
             {
                 //ignore anchor tags
-                Regex regAnchor = new Regex("</?([^a][^/a].[^<]*)>", RegexOptions.IgnoreCase | RegexOptions.Multiline);
+                Regex regAnchor = new Regex(@"<(?!/?a\b)/?([^<]*)>", RegexOptions.IgnoreCase | RegexOptions.Multiline);
                 // The whole match is escaped, brackets included. Text outside the matches is not
                 // touched.
                 textToConvert = regAnchor.Replace(textToConvert, match => match.Groups[0].ToString().Replace("<", "&lt;").Replace(">", "&gt;"));
