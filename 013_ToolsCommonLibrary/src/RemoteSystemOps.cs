@@ -358,9 +358,11 @@ namespace ToolsCommonLibrary
                 this._outputReader.MonitorProcess();
 
                 // On timeout the process is killed, and the output captured so far is still
-                // collected below.
+                // collected below. Otherwise the parameterless wait lets the last lines arrive.
                 if (!process.WaitForExit(timeoutInMilliseconds))
                     process.Kill();
+                else
+                    process.WaitForExit();
 
                 STDERROR = _outputReader.Error;
                 STDOUT = _outputReader.Output;

@@ -130,11 +130,8 @@ namespace ToolsCommonLibrary.Logging
         private void _process_Exited(object sender, EventArgs e)
         {
             // The short sleep does not guarantee that all asynchronous output has been received.
+            // The handlers stay attached, so lines still in flight are stored when they arrive.
             Thread.Sleep(50);
-
-            // Once the handlers are removed, any lines still in flight are discarded.
-            _process.ErrorDataReceived -= _process_ErrorDataReceived;
-            _process.OutputDataReceived -= _process_OutputDataReceived;
 
             this.Exited = true;
         }
