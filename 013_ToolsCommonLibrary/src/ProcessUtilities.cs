@@ -354,9 +354,9 @@ namespace ToolsCommonLibrary
 					{
 						if (noKillProcessNames.Contains(proc.ProcessName))
 						{
-							// break ends the whole scan, not just this entry, so every pid later
-							// in the list is left out once one excluded name is met.
-							break;
+							// continue skips only this entry; later pids in the list are still
+							// considered.
+							continue;
 						}
 						else if (!processInfoList.ContainsKey(thisProcessId))
 							processInfoList.Add(thisProcessId, proc.ProcessName);
@@ -513,20 +513,20 @@ namespace ToolsCommonLibrary
 				killedProcs.Add(pInfo.PID, pInfo);
 			}
 
-			// Each pid is converted to a string so it can be joined into the pkill argument list.
+			// Each pid is converted to a string so it can be joined into the kill argument list.
 			string[] arr = Array.ConvertAll(childProcessList.Keys.ToArray(), new Converter<int, string>(ConvertIntToString));
 			using (Process CmdProcessWrapper = new Process())
 			{
-				CmdProcessWrapper.StartInfo.FileName = "pkill";
+				CmdProcessWrapper.StartInfo.FileName = "kill";
 				if (arr.Count() == 0)
-					CmdProcessWrapper.StartInfo.Arguments = string.Format("-9 -P {0}", processId);
+					return killedProcs;
 				else
-					CmdProcessWrapper.StartInfo.Arguments = string.Format("-9 -P {0},{1}", processId, String.Join(",", arr.ToArray()));
+					CmdProcessWrapper.StartInfo.Arguments = string.Format("-9 {0}", String.Join(" ", arr.ToArray()));
 				
 				CmdProcessWrapper.StartInfo.UseShellExecute = false;
 				CmdProcessWrapper.StartInfo.RedirectStandardOutput = true;
 				CmdProcessWrapper.Start();
-				// pkill's exit code is ignored. killedProcs lists what was targeted, not confirmed
+				// kill's exit code is ignored. killedProcs lists what was targeted, not confirmed
 				// kills, and none of its entries carries a Message.
 				CmdProcessWrapper.WaitForExit();
 				CmdProcessWrapper.Close();
@@ -649,9 +649,8 @@ namespace ToolsCommonLibrary
 		{
 			try
 			{
-				// OpenOrCreate does not truncate. A shorter new list leaves the tail of older
-				// content in the file.
-				using (FileStream fs = new FileStream(logPath, FileMode.OpenOrCreate, FileAccess.Write, FileShare.ReadWrite))
+				// Create truncates any existing file, so no older content remains after the new list.
+				using (FileStream fs = new FileStream(logPath, FileMode.Create, FileAccess.Write, FileShare.ReadWrite))
 				{
 					using (StreamWriter sw = new StreamWriter(fs))
 					{
