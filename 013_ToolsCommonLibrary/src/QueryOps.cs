@@ -219,10 +219,11 @@ namespace ToolsCommonLibrary
 			}
 			catch
 			{
-				// Every failed field is filled with a fallback value (9999 or 9) and logged. An
-				// unknown month name also maps silently to 12.
+				// Every failed field is filled with a fallback value (9999 or 9), logged, and the
+				// error is rethrown. An unknown month name is rejected as well.
 				year = 9999;
 				System.Console.Out.WriteLine("Cannot convert year ***" + date + "***");
+				throw;
 			}
 			int month;
 			try
@@ -249,13 +250,16 @@ namespace ToolsCommonLibrary
 					month = 10;
 				else if (dateArray[1] == "Nov")
 					month = 11;
-				else
+				else if (dateArray[1] == "Dec")
 					month = 12;
+				else
+					throw new FormatException("Unknown month name");
 			}
 			catch
 			{
 				month = 9;
 				System.Console.Out.WriteLine("Cannot convert month " + date);
+				throw;
 			}
 			int day;
 			try
@@ -266,6 +270,7 @@ namespace ToolsCommonLibrary
 			{
 				day = 9;
 				System.Console.Out.WriteLine("Cannot convert day " + date);
+				throw;
 			}   
 			int hour, min, sec;
 			string[] temp = dateArray[3].Split(':');
@@ -277,6 +282,7 @@ namespace ToolsCommonLibrary
 			{
 				hour = 9;
 				System.Console.Out.WriteLine("Cannot convert hour " + date);
+				throw;
 			}
 			try
 			{
@@ -286,6 +292,7 @@ namespace ToolsCommonLibrary
 			{
 				min = 9;
 				System.Console.Out.WriteLine("Cannot convert minute " + date);
+				throw;
 			}
 			try
 			{
@@ -295,8 +302,9 @@ namespace ToolsCommonLibrary
 			{
 				sec = 9;
 				System.Console.Out.WriteLine("Cannot convert second " + date);
+				throw;
 			}   
-			// This throws ArgumentOutOfRangeException if the parsed or fallback parts form an
+			// This throws ArgumentOutOfRangeException if the parsed parts form an
 			// invalid date, for example day 31 in September.
 			convertedTime = new DateTime(year, month, day, hour, min, sec, 0);
 			return convertedTime;
