@@ -187,12 +187,12 @@ namespace ToolsCommonLibrary
                 // A rooted local path is split into a working directory and a bare file name. The
                 // process runs in that directory and rcp gets only the name, so no drive-letter
                 // colon reaches rcp, which would read it as a host separator. The remote source is
-                // not quoted for the remote shell.
-                args = string.Format("{4} -r \"{0}@{1}:{2}\" {3}", username, hostname, source, Path.GetFileName(dest), compressionFlag);
+                // quoted for the remote shell.
+                args = string.Format("{4} -r \"{0}@{1}:{2}\" {3}", username, hostname, QuoteForRemoteShell(source), Path.GetFileName(dest), compressionFlag);
             }
             else
             {
-                args = string.Format("{4} -r \"{0}@{1}:{2}\" {3}", username, hostname, source, dest, compressionFlag);
+                args = string.Format("{4} -r \"{0}@{1}:{2}\" {3}", username, hostname, QuoteForRemoteShell(source), dest, compressionFlag);
             }
 
             return RCopy(workingDir, args);
@@ -233,12 +233,12 @@ namespace ToolsCommonLibrary
                 workingDir = Path.GetDirectoryName(source);
                 // This mirrors RCopyFrom. Rcp sees only the bare local file name, and the local
                 // directory becomes the working directory.
-                args = string.Format("{4} -r \"{0}\" {1}@{2}:{3}", Path.GetFileName(source), username, hostname, dest, compressionFlag);
+                args = string.Format("{4} -r \"{0}\" \"{1}@{2}:{3}\"", Path.GetFileName(source), username, hostname, QuoteForRemoteShell(dest), compressionFlag);
             }
             else
             {
                 // These paths are relative, without a specific Drive etc listed, we blindly copy as ordered in the cmd line.
-                args = string.Format("{4} -r \"{0}\" {1}@{2}:{3}", source, username, hostname, dest, compressionFlag);
+                args = string.Format("{4} -r \"{0}\" \"{1}@{2}:{3}\"", source, username, hostname, QuoteForRemoteShell(dest), compressionFlag);
             }
 
             return RCopy(workingDir, args);
