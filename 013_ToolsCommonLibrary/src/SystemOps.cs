@@ -163,10 +163,14 @@ namespace ToolsCommonLibrary
                 try
                 {
                     p.Start();
-                    // Standard output is read to the end before standard error. A child that fills
-                    // the error pipe while output is still open can block both sides.
+                    // Standard error is drained on a separate thread while standard output is read,
+                    // so a child filling either pipe cannot block the other.
+                    string err = "";
+                    System.Threading.Thread errReader = new System.Threading.Thread(delegate() { err = p.StandardError.ReadToEnd(); });
+                    errReader.Start();
                     OUT = p.StandardOutput.ReadToEnd();
-                    ERROR = p.StandardError.ReadToEnd();
+                    errReader.Join();
+                    ERROR = err;
                     // WaitForExit runs only after both streams are drained; waiting first could
                     // deadlock on a full redirect buffer.
                     p.WaitForExit();
@@ -451,9 +455,9 @@ namespace ToolsCommonLibrary
                 if (Directory.Exists(file)) CopyNewerDirectory(file, destinationPath + Path.GetFileName(file));
                 else
                 {
-                    // The times are built with a literal backslash instead of the loop's own path,
-                    // so this comparison assumes Windows separators.
-                    if (File.GetLastWriteTime(destinationPath + "\\" + Path.GetFileName(file)) < File.GetLastWriteTime(sourcePath + "\\" + Path.GetFileName(file)))
+                    // The times are built with the platform directory separator instead of the
+                    // loop's own path.
+                    if (File.GetLastWriteTime(destinationPath + Path.DirectorySeparatorChar + Path.GetFileName(file)) < File.GetLastWriteTime(sourcePath + Path.DirectorySeparatorChar + Path.GetFileName(file)))
                     {
                         Console.Out.WriteLine("printing newer file " + destinationPath + Path.GetFileName(file));
                         File.Copy(file, destinationPath + Path.GetFileName(file), true);
@@ -573,7 +577,7 @@ namespace ToolsCommonLibrary
                 if (Directory.Exists(file)) ReturnMessage = CheckIfNewerDirectory(file, destinationPath + Path.GetFileName(file), ReturnMessage);
                 else
                 {
-                    if (File.GetLastWriteTime(destinationPath + "\\" + Path.GetFileName(file)) < File.GetLastWriteTime(sourcePath + "\\" + Path.GetFileName(file)))
+                    if (File.GetLastWriteTime(destinationPath + Path.DirectorySeparatorChar + Path.GetFileName(file)) < File.GetLastWriteTime(sourcePath + Path.DirectorySeparatorChar + Path.GetFileName(file)))
                     {
                         ReturnMessage += destinationPath + Path.GetFileName(file) + "\n";
                         File.Copy(file, destinationPath + Path.GetFileName(file), true);
