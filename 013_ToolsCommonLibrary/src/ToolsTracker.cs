@@ -164,8 +164,8 @@ namespace ToolsCommonLibrary
 
             string descriptionQuery = ""; if (description == "") descriptionQuery = ""; else if (description == null) descriptionQuery = ""; else { descriptionQuery = "operationDescription like '%" + QueryOps.Format(description) + "%'"; }
 
-            // Each non-empty condition is joined with "and". If every filter is empty, the result
-            // ends in "where " with nothing after it.
+            // Each non-empty condition is joined with "and". If every filter is empty, no where
+            // clause is added.
             query += usernameQuery;
             if (query != "" && toolNameQuery != "") { query += " and " + toolNameQuery; }
             else { query += toolNameQuery; }
@@ -177,7 +177,7 @@ namespace ToolsCommonLibrary
             else { query += descriptionQuery; }
 
             // The query is only returned here, not run.
-            string result = "select * from ToolsTracker where " + query;
+            string result = "select * from ToolsTracker" + (query != "" ? " where " + query : "");
             return result;
         }
 
