@@ -67,9 +67,10 @@ namespace ToolsCommonLibrary
 
         public override int GetHashCode()
         {
-            // The hash uses object identity, so two equal accounts can hash differently in a
+            // The hash uses Domain and Username, so equal accounts hash alike in a
             // dictionary.
-            return base.GetHashCode();
+            int hash = (Domain == null) ? 0 : Domain.GetHashCode();
+            return hash ^ ((Username == null) ? 0 : Username.GetHashCode());
         }
 
         public override string ToString()
