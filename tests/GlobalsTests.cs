@@ -15,6 +15,9 @@ namespace NewGenViewer.Tests
             Globals.setCurrentLanguageByCode("fr-CA");
             Assert.Equal("fr", Globals.getCurrentLanguageCode());
 
+            Globals.setCurrentLanguageByCode("zh-TW");
+            Assert.Equal("zh-Hant", Globals.getCurrentLanguageCode());
+
             Globals.setCurrentLanguageByCode("xx-YY");
             Assert.Equal("en-us", Globals.getCurrentLanguageCode());
             Assert.Equal("English", Globals.getCurrentLanguageName());

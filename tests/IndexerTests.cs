@@ -137,7 +137,6 @@ namespace NewGenViewer.Tests
         {
             string language = HelpSet("en-us", "pumps", "A pump moves water.");
             Directory.Move(Build(language), Path.Combine(language, "LuceneIndex_pumps"));
-            Directory.CreateDirectory(Path.Combine(language, "SpellCheckerIndex"));
             string custom = Path.Combine(language, "help", "mynotes");
             Directory.CreateDirectory(custom);
             WriteBook(custom, "mynotes", "My own notes about water.");

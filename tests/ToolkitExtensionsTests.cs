@@ -27,6 +27,12 @@ namespace NewGenViewer.Tests
 
             tree.ShowBindings(null);
             Assert.Equal(new[] { "Book One", "Book Two" }, tree.Nodes[0].Nodes.Select(n => n.Text));
+
+            // Loaded again after a hide, Show All restores no node of the earlier tree.
+            tree.HideBindings(new[] { book1 });
+            tree.LoadBindings(new[] { Binding("intro.html", "Docs", book1, book2) });
+            tree.ShowBindings(null);
+            Assert.Equal(new[] { "Book One", "Book Two" }, tree.Nodes[0].Nodes.Select(n => n.Text));
         }
     }
 }
