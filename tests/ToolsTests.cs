@@ -195,9 +195,34 @@ namespace NewGenViewer.Tests
             row["Owner"] = "cy";
             db.UpdateTableRow("Tool", row, new Hashtable { { "ID", 2 } });
             Assert.Equal("cy", db.Select("Tool", new Hashtable { { "ID", 2 } }).Single()["OWNER"]);
+            Assert.Equal(new[] { "indexer" }, db.Select("Tool", new Hashtable { { "Owner", new object[] { "=", "cy" } } }).Select(r => (string)r["NAME"]));
+            row["Owner"] = "dan";
+            Assert.Equal(2, db.UpdateTableRow("Tool", row, new Hashtable { { "Owner", "cy" } })["ID"]);
+            Assert.Equal("ann", db.Select("Tool", new Hashtable { { "ID", 1 } }).Single()["OWNER"]);
 
             db.DeleteTableRow("Tool", new Hashtable { { "Name", "view*" } });
             Assert.Equal(new[] { "indexer" }, db.SelectDistinct("Tool", "Name"));
+        }
+
+        [Fact]
+        public void DateTimeOpsCountsWeekDaysAcrossWeekends()
+        {
+            // 2024-01-05 is a Friday.
+            Assert.Equal(2, DateTimeOps.NumberOfWeekDays(new DateTime(2024, 1, 5), new DateTime(2024, 1, 8)));
+            Assert.Equal(0, DateTimeOps.NumberOfWeekDays(new DateTime(2024, 1, 6), new DateTime(2024, 1, 7)));
+            Assert.Equal(5, DateTimeOps.NumberOfWeekDays(new DateTime(2024, 1, 3), new DateTime(2024, 1, 9)));
+        }
+
+        [Fact]
+        public void HtmlOpsEscapesTagsButKeepsLinks()
+        {
+            Assert.Equal("&lt;b&gt;x&lt;/b&gt; <a href=\"u\">l</a>", HtmlOps.ReplaceExistingHtml("<b>x</b> <a href=\"u\">l</a>", false));
+        }
+
+        [Fact]
+        public void UserAccountsThatAreEqualHashAlike()
+        {
+            Assert.Single(new HashSet<UserAccount> { new UserAccount(@"OTHER\ann"), new UserAccount(@"OTHER\Ann") });
         }
 
         [Fact]
