@@ -42,6 +42,10 @@ namespace NewGenViewer.Tests
                 Assert.Equal("o'brien", row["text"].AsString());
                 Assert.Equal(3, row["SIZE"].AsInt());
                 Assert.Null(row["missing"].Value());
+
+                // A value that cannot be converted fails the query but leaves the connection usable.
+                Assert.ThrowsAny<Exception>(() => db.ExecuteQuery("SELECT CAST('0000-00-00' AS DATE)"));
+                Assert.Equal(1, db.ExecuteQuery("SELECT 1 AS One").Rows.Single()["one"].AsInt());
             }
         }
 
@@ -56,6 +60,7 @@ namespace NewGenViewer.Tests
                 setup.ExecuteNonQuery("CREATE TABLE Tool (ID INT AUTO_INCREMENT PRIMARY KEY, Name VARCHAR(50), OwnerId INT)");
             }
             var db = new DBAccess(Host, "ToolsTests", User, Password);
+            db.DataBase = "ToolsTests"; // rebuilds the connection string, password kept
             IDBAccessRecord owner = db.NewTableRow("Owner");
             owner["OwnerName"] = "ann";
             object ownerId = db.InsertTableRow("Owner", owner)["ID"];
@@ -100,6 +105,8 @@ namespace NewGenViewer.Tests
             var tracker = new ToolsTracker();
             DataRow row = tracker.GetAllByDate(DateTime.Now).Tables[0].Select("toolName = '" + tool + "'").Single();
             Assert.Equal("it's opened", row["operationDescription"]);
+            var all = new DBAccess(Host, "MELMEDEXToolsMonitor", User, Password).QueryTable(tracker.GenerateQuery("", "", "", "", new DateTime(), new DateTime()));
+            Assert.Single(all.Select("toolName = '" + tool + "'"));
             tracker.RemoveAllTasksWithName(tool);
             Assert.Empty(tracker.GetAllByDate(DateTime.Now).Tables[0].Select("toolName = '" + tool + "'"));
         }
