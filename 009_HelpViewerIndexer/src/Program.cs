@@ -351,10 +351,10 @@ namespace HelpViewer.Indexer
 								var parsedContent = HelpFileParser.ParseHtmlContent(location, path);
 								var fileData = GetFileData(element.FileLocation, tocList);
 
-								// fileData slots 1, 2 and 3 are the PHYSICS, TOPICS and BOOKS
+								// The PHYSICS, TOPICS and BOOKS slots of fileData hold the
 								// lists merged from every TOC entry that points at this same
 								// location.
-								var helpFile = new HelpFile(GetRelativePath(element.FileLocation), element.Title, element.Chapter, parsedContent, element.TopicName, element.BookName, element.Breadcrumb, fileData[1], fileData[2], fileData[3], element.LongTitle);
+								var helpFile = new HelpFile(GetRelativePath(element.FileLocation), element.Title, element.Chapter, parsedContent, element.TopicName, element.BookName, element.Breadcrumb, fileData[PHYSICS], fileData[TOPICS], fileData[BOOKS], element.LongTitle);
 
 								helpFile.Videos = HelpFileParser.GetVideos(location, path);
 
