@@ -83,9 +83,9 @@ namespace NewGenViewerMVC.Controls
                     if (OnZoomChanged != null)
                     {
                         if (args.Delta > 0)
-                            OnZoomChanged((float)ZoomConstants.ZOOM_INCREMENT);
+                            OnZoomChanged(ZoomConstants.ZOOM_INCREMENT);
                         else if (args.Delta < 0)
-                            OnZoomChanged((float)ZoomConstants.ZOOM_INCREMENT * -1);
+                            OnZoomChanged(ZoomConstants.ZOOM_INCREMENT * -1);
                     }
                 }
             };
@@ -501,7 +501,7 @@ namespace NewGenViewerMVC.Controls
                 // Pages are 1-based. The pager shows up to ten pages, starting two before the
                 // current one. With CurrentId 60 and PageSize 20, the current page is 4 and pages
                 // 2 to 11 are shown, capped at MaxPageGroup.
-                int currentPage = (int)(CurrentId / PageSize) + 1;
+                int currentPage = CurrentId / PageSize + 1;
                 int startPage = currentPage - 2;
                 if (startPage <= 0)
                     startPage = 1;

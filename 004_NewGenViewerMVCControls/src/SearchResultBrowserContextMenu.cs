@@ -89,7 +89,7 @@ namespace NewGenViewerMVC.Controls
                 {
                     // Zoom in sends a positive step of ZOOM_INCREMENT; subscribers apply it as a
                     // relative change, not an absolute level.
-                    OnZoomChanged((float)ZoomConstants.ZOOM_INCREMENT);
+                    OnZoomChanged(ZoomConstants.ZOOM_INCREMENT);
                 }
             };
             menuZoom.Items.Add(zoomIn);
@@ -102,7 +102,7 @@ namespace NewGenViewerMVC.Controls
                 {
                     // Zoom out sends the same step negated, so a single ZoomChanged event serves
                     // both directions.
-                    OnZoomChanged((float)ZoomConstants.ZOOM_INCREMENT * -1);
+                    OnZoomChanged(ZoomConstants.ZOOM_INCREMENT * -1);
                 }
             };
             menuZoom.Items.Add(zoomOut);

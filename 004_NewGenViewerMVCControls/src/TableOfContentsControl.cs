@@ -76,11 +76,11 @@ namespace NewGenViewerMVC.Controls
                 {
                     if (args.Delta > 0)
                     {
-                        OnZoomChanged((float)ZoomConstants.ZOOM_INCREMENT);
+                        OnZoomChanged(ZoomConstants.ZOOM_INCREMENT);
                     }
                     else if (args.Delta < 0)
                     {
-                        OnZoomChanged((float)ZoomConstants.ZOOM_INCREMENT* -1);
+                        OnZoomChanged(ZoomConstants.ZOOM_INCREMENT* -1);
                     }
                 }
             });

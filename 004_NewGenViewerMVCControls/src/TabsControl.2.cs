@@ -260,9 +260,9 @@ namespace NewGenViewerMVC.Controls
                     if (OnZoomChanged != null)
                     {
                         if (args.Delta > 0)
-                            OnZoomChanged((float)NewGenViewerMVC.Data.ZoomConstants.ZOOM_INCREMENT);
+                            OnZoomChanged(NewGenViewerMVC.Data.ZoomConstants.ZOOM_INCREMENT);
                         else if (args.Delta < 0)
-                            OnZoomChanged((float)NewGenViewerMVC.Data.ZoomConstants.ZOOM_INCREMENT * -1f);
+                            OnZoomChanged(NewGenViewerMVC.Data.ZoomConstants.ZOOM_INCREMENT * -1f);
                     }
                 }
             };
