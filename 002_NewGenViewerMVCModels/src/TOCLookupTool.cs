@@ -44,13 +44,13 @@ namespace NewGenViewerMVC.Models
 
             HtmlDocument doc = HtmlGenerator.CreateHtmlDocumentFromFile(TOCModel.BASE_HELP_PATH, binding.PageLocation, "", "");
 
-            HtmlNodeCollection nodes = doc.DocumentNode.SelectNodes("//body" + annotation.ranges[0].start);
-            HtmlNodeCollection nodes2 = doc.DocumentNode.SelectNodes("//body" + annotation.ranges[0].end);
-            if (nodes != null && nodes.Any() && nodes2 != null && nodes2.Any())
+            HtmlNodeCollection startNodes = doc.DocumentNode.SelectNodes("//body" + annotation.ranges[0].start);
+            HtmlNodeCollection endNodes = doc.DocumentNode.SelectNodes("//body" + annotation.ranges[0].end);
+            if (startNodes != null && startNodes.Any() && endNodes != null && endNodes.Any())
             {
                 // Whitespace is stripped from both sides, so differences in line breaks or
                 // indentation do not invalidate the annotation.
-                string foundText = Regex.Replace(HtmlGenerator.DecodeHtml(ReadData(nodes.First(), nodes2.First())), @"\s", "");
+                string foundText = Regex.Replace(HtmlGenerator.DecodeHtml(ReadData(startNodes.First(), endNodes.First())), @"\s", "");
                 string annotatedText = Regex.Replace(HtmlGenerator.DecodeHtml(annotation.quote), @"\s", "");
                 return foundText.Contains(annotatedText);
             }

@@ -103,32 +103,32 @@ public class BreadCrumbControl
 			toolBar.Invoke(new AddBreadCrumbsHandler(AddBreadCrumbs), new object[1] { list });
 			return;
 		}
-		foreach (ToolBarButton item2 in list)
+		foreach (ToolBarButton crumb in list)
 		{
-			item2.ToolBarButtonClick += crumb_ToolBarButtonClick;
-			toolBar.Items.Add(item2);
+			crumb.ToolBarButtonClick += crumb_ToolBarButtonClick;
+			toolBar.Items.Add(crumb);
 		}
-		ToolBarButton toolBarButton = new ToolBarButton(imgCopy)
+		ToolBarButton copyButton = new ToolBarButton(imgCopy)
 		{
 			ToolTipText = HelpViewerControlStrings.CopyPageLocation,
 			ButtonStyle = ToolBarButtonStyle.Normal
 		};
-		toolBarButton.ToolBarButtonClick += copy_ToolBarButtonClick;
-		toolBar.Items.Add(toolBarButton);
-		ToolBarButton item = new ToolBarButton(imgCopyURL)
+		copyButton.ToolBarButtonClick += copy_ToolBarButtonClick;
+		toolBar.Items.Add(copyButton);
+		ToolBarButton copyURLButton = new ToolBarButton(imgCopyURL)
 		{
 			ToolTipText = HelpViewerControlStrings.CopyURLLocation,
 			ButtonStyle = ToolBarButtonStyle.Normal
 		};
-		item.ToolBarButtonClick += copyURL_ToolBarButtonClick;
-		toolBar.Items.Add(item);
-		ToolBarButton toolBarButton2 = new ToolBarButton(imgPaste)
+		copyURLButton.ToolBarButtonClick += copyURL_ToolBarButtonClick;
+		toolBar.Items.Add(copyURLButton);
+		ToolBarButton pasteButton = new ToolBarButton(imgPaste)
 		{
 			ToolTipText = HelpViewerControlStrings.GoToPage,
 			ButtonStyle = ToolBarButtonStyle.Normal
 		};
-		toolBarButton2.ToolBarButtonClick += paste_ToolBarButtonClick;
-		toolBar.Items.Add(toolBarButton2);
+		pasteButton.ToolBarButtonClick += paste_ToolBarButtonClick;
+		toolBar.Items.Add(pasteButton);
 	}
 
 	private void copy_ToolBarButtonClick(object sender, ToolBarButtonClickEventArgs args)

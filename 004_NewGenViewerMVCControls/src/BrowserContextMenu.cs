@@ -108,37 +108,37 @@ public class BrowserContextMenu : ContextMenu
 		// Zoom submenu. Zoom in and out raise the same event with the same step, only the sign
 		// differs, so a handler adds the value to the current zoom.
 		menuZoom = new Menu(HelpViewerControlStrings.Zoom);
-		MenuItem item = new MenuItem(HelpViewerControlStrings.ResetZoom);
-		item.SetShortcut(Keys.Control | Keys.D0);
-		item.Clicked += delegate
+		MenuItem resetZoom = new MenuItem(HelpViewerControlStrings.ResetZoom);
+		resetZoom.SetShortcut(Keys.Control | Keys.D0);
+		resetZoom.Clicked += delegate
 		{
 			if (this.OnZoomReset != null)
 			{
 				this.OnZoomReset();
 			}
 		};
-		menuZoom.Items.Add(item);
+		menuZoom.Items.Add(resetZoom);
 		menuZoom.Items.Add(new MenuSeparator());
-		MenuItem item2 = new MenuItem(HelpViewerControlStrings.ZoomIn);
-		item2.SetShortcut(Keys.Control | Keys.Add);
-		item2.Clicked += delegate
+		MenuItem zoomIn = new MenuItem(HelpViewerControlStrings.ZoomIn);
+		zoomIn.SetShortcut(Keys.Control | Keys.Add);
+		zoomIn.Clicked += delegate
 		{
 			if (OnZoomChanged != null)
 			{
 				OnZoomChanged(ZoomConstants.ZOOM_INCREMENT);
 			}
 		};
-		menuZoom.Items.Add(item2);
-		MenuItem item3 = new MenuItem(HelpViewerControlStrings.ZoomOut);
-		item3.SetShortcut(Keys.Control | Keys.Subtract);
-		item3.Clicked += delegate
+		menuZoom.Items.Add(zoomIn);
+		MenuItem zoomOut = new MenuItem(HelpViewerControlStrings.ZoomOut);
+		zoomOut.SetShortcut(Keys.Control | Keys.Subtract);
+		zoomOut.Clicked += delegate
 		{
 			if (OnZoomChanged != null)
 			{
 				OnZoomChanged(ZoomConstants.ZOOM_INCREMENT * -1f);
 			}
 		};
-		menuZoom.Items.Add(item3);
+		menuZoom.Items.Add(zoomOut);
 		// Reload, select all and copy come from the browser itself, only their captions are
 		// replaced with the viewer's strings.
 		miReload = _browser.GenerateMenuItem(WebAction.Reload);

@@ -86,39 +86,39 @@ namespace NewGenViewer.Search
 		/// </summary>
 		public string GenerateBooleanQueryFromSimpleText(string all, string any, string none)
 		{
-			List<string> list1 = this.index.GetTerms(all, new HelpViewerSearchAttributes()
+			List<string> allTerms = this.index.GetTerms(all, new HelpViewerSearchAttributes()
 			{
 				CaseSensitive = true,
 				WholeWordsOnly = true
 			}).ToList<string>();
-			List<string> list2 = this.index.GetTerms(any, new HelpViewerSearchAttributes()
+			List<string> anyTerms = this.index.GetTerms(any, new HelpViewerSearchAttributes()
 			{
 				CaseSensitive = true,
 				WholeWordsOnly = true
 			}).ToList<string>();
-			List<string> list3 = this.index.GetTerms(none, new HelpViewerSearchAttributes()
+			List<string> noneTerms = this.index.GetTerms(none, new HelpViewerSearchAttributes()
 			{
 				CaseSensitive = true,
 				WholeWordsOnly = true
 			}).ToList<string>();
 			StringBuilder stringBuilder = new StringBuilder();
-			if (list1.Count > 0)
+			if (allTerms.Count > 0)
 			{
 				// The leading space keeps groups apart, and the final Trim removes it from the
 				// first group.
 				stringBuilder.Append(" +");
-				stringBuilder.Append(string.Join(" +", list1.ToArray()));
+				stringBuilder.Append(string.Join(" +", allTerms.ToArray()));
 			}
-			if (list2.Count > 0)
+			if (anyTerms.Count > 0)
 			{
 				stringBuilder.Append(" +(");
-				stringBuilder.Append(string.Join(" OR ", list2.ToArray()));
+				stringBuilder.Append(string.Join(" OR ", anyTerms.ToArray()));
 				stringBuilder.Append(")");
 			}
-			if (list3.Count > 0)
+			if (noneTerms.Count > 0)
 			{
 				stringBuilder.Append(" -");
-				stringBuilder.Append(string.Join(" -", list3.ToArray()));
+				stringBuilder.Append(string.Join(" -", noneTerms.ToArray()));
 			}
 			return stringBuilder.ToString().Trim();
 		}
