@@ -278,7 +278,7 @@ namespace NewGenViewerMVC.Views.Views
             tocTab.Control = tocControl;
 
             advancedSearchControl = new AdvancedSearchControl(new List<SearchSettings>(), new SearchSettings());
-            advancedSearchControl.AssistedSearchClicked += new AdvancedSearchControl.OnAssistedSearchClicked(advancedSearchControl_AdvancedSearchClicked);
+            advancedSearchControl.AssistedSearchClicked += new AdvancedSearchControl.OnAssistedSearchClicked(advancedSearchControl_AssistedSearchClicked);
             advancedSearchControl.SearchClicked += new AdvancedSearchControl.OnSearchClicked(advancedSearchControl_SearchClicked);
             advancedSearchControl.SaveSearchSettingsClicked += new AdvancedSearchControl.OnSaveSearchSettingsClicked(advancedSearchControl_SaveSearchSettingsClicked);
             advancedSearchControl.SuggestionsRequested += new AdvancedSearchControl.OnSuggestionsRequested(advancedSearchControl_SuggestionsRequested);
@@ -463,7 +463,7 @@ namespace NewGenViewerMVC.Views.Views
             controller.Search(args.SearchTerm, args.SearchSettings);
         }
 
-        private void advancedSearchControl_AdvancedSearchClicked(object sender, Melmedex.UI.Toolkit.EventArgs args)
+        private void advancedSearchControl_AssistedSearchClicked(object sender, Melmedex.UI.Toolkit.EventArgs args)
         {
             AssistedSearchDialog dlg = new AssistedSearchDialog();
             if (dlg.ShowDialog(Window) == DialogResult.OK)
@@ -1564,13 +1564,13 @@ namespace NewGenViewerMVC.Views.Views
                 if(browser != null && browser.MainFrame != default(WebFrame))
                 {
                     scrollValue = browser.MainFrame.VerticalScrollBarValue;
-                    EventDelegate slightFunc = null;
-                    slightFunc = (object sender, Melmedex.UI.Toolkit.EventArgs args) =>
+                    EventDelegate restoreScrollPosition = null;
+                    restoreScrollPosition = (object sender, Melmedex.UI.Toolkit.EventArgs args) =>
                     {
                         browser.MainFrame.VerticalScrollBarValue = scrollValue;
-                        browser.LoadFinished -= slightFunc;
+                        browser.LoadFinished -= restoreScrollPosition;
                     };
-                    browser.LoadFinished += slightFunc;
+                    browser.LoadFinished += restoreScrollPosition;
                 }
 
                 // Reloads the current page without adding tab history, keeping the tab's highlight
@@ -1606,12 +1606,12 @@ namespace NewGenViewerMVC.Views.Views
         private const float DEFAULT_FONT_SIZE = 10f;
         public void Zoom(float factor)
         {
-          float MAX_ZOOM;
+          float currentZoomFactor;
             // The table-of-contents font follows the zoom only when the tabs accept it, scaled
             // from 10 pt. A factor of 1.5 gives 15 pt.
-            if(contentTabsControl.TryZoom(factor, out MAX_ZOOM))
+            if(contentTabsControl.TryZoom(factor, out currentZoomFactor))
             {
-                tocControl.Font = new Font(tocControl.Font.FamilyName, DEFAULT_FONT_SIZE * MAX_ZOOM);
+                tocControl.Font = new Font(tocControl.Font.FamilyName, DEFAULT_FONT_SIZE * currentZoomFactor);
             }
         }
         private delegate DialogResult ShowMessageBoxHandler(string message, string title, MessageBoxType type, MessageBoxButtons buttons);
