@@ -111,8 +111,7 @@ namespace NewGenViewerMVC.Models
 					if(currentNode.Name == "set")
 					{
 						var parentBinding = new TreeViewBinding();
-						var prevParentBinding = prevChildBinding;
-						parentBinding.PreviousSibiling = prevParentBinding;
+						parentBinding.PreviousSibiling = prevChildBinding;
 						prevChildBinding = parentBinding;
 
 						string title = string.Empty;

@@ -268,8 +268,7 @@ namespace ToolsCommonLibrary
 			List<int> recursiveCheck = new List<int>();
 			foreach (string procStr in childProcStrings)
 			{
-				string line = procStr;
-				string[] elements = line.Split();
+				string[] elements = procStr.Split();
 				if (elements.Length < 2) continue;
 
 				// Convert.ToInt32 throws FormatException on a non-numeric first field, and nothing

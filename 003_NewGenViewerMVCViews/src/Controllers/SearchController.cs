@@ -169,8 +169,7 @@ namespace NewGenViewerMVC.Views.Controllers
             // less than 3 characters isn't very accurate
             if (text.Split(' ').Last().Length > 2)
             {
-                string q = text;
-                return searchModel.GetSimilarWords(q);
+                return searchModel.GetSimilarWords(text);
             }
             return new List<string>();
         }
