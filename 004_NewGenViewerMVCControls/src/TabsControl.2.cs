@@ -91,7 +91,7 @@ namespace NewGenViewerMVC.Controls
             }
         }
 
-        float zoomFactor = 1f;
+        float zoomFactor = NewGenViewerMVC.Data.ZoomConstants.DEFAULT_ZOOM_FACTOR;
 
         #region Constructors
 
@@ -978,7 +978,7 @@ namespace NewGenViewerMVC.Controls
         {
             // Resetting returns every tab, including search tabs, to 100% and becomes the factor
             // for new tabs.
-            this.zoomFactor = 1.0f;
+            this.zoomFactor = NewGenViewerMVC.Data.ZoomConstants.DEFAULT_ZOOM_FACTOR;
             foreach (Tab2 tab in Tabs)
             {
                 if (tab.Control is WebBrowser.WebBrowser)
