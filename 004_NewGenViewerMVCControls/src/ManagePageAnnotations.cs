@@ -44,11 +44,11 @@ namespace NewGenViewerMVC.Controls
 
             tvAnnotationList = new TreeView();
             int count = 0;
-            foreach (var ss in originalAnnotationList)
+            foreach (var annotation in originalAnnotationList)
             {
                 // Each node keeps its position in the lists as AnnotationIndex. That index is how
                 // the editor finds its text.
-                var node = new AnnotationTreeNode(count, ss, tvAnnotationList);
+                var node = new AnnotationTreeNode(count, annotation, tvAnnotationList);
                 tvAnnotationList.Nodes.Add(node);
                 count++;
             }
