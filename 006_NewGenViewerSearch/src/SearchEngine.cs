@@ -33,7 +33,7 @@ namespace NewGenViewer.Search
 			// searchterm must not be null, or Trim throws before any search runs.
 			searchterm = searchterm.Trim();
 			List<SearchInfo> searchInfoList = new List<SearchInfo>();
-			foreach (SearchResult<HelpFile> search in this.index.Search(searchterm, new HelpViewerSearchAttributes()
+			foreach (SearchResult<HelpFile> result in this.index.Search(searchterm, new HelpViewerSearchAttributes()
 			{
 				CaseSensitive = caseSensitive,
 				TitlesOnly = searchInTitles,
@@ -47,16 +47,16 @@ namespace NewGenViewer.Search
 				// even when no handler is attached.
 				if (this.OnCreateAbsolutePath == null)
 					throw new Exception("Absolute path creation delegate not set!");
-				if (search.Result == null)
+				if (result.Result == null)
 					throw new Exception("Could not parse Result object from index!");
 				else
 				{
 					// The stored relative path is overwritten in place, so SearchInfo.Path gets
 					// the path returned by the handler.
-					search.Result.RelativePath = this.OnCreateAbsolutePath(search.Result.RelativePath);
-					SearchInfo searchInfo = new SearchInfo(search.Result.Chapter, search.Result.RelativePath, search.Result.Title, search.Result.LongTitle, search.Result.TopicName, search.Result.BookName, search.Result.Breadcrumb, search.ScoreOrHits, matchWholeWordsOnly, caseSensitive, searchInTitles);
-					searchInfo.SearchString = search.SearchString;
-					searchInfo.SearchTerms = search.SearchTerms.ToList<string>();
+					result.Result.RelativePath = this.OnCreateAbsolutePath(result.Result.RelativePath);
+					SearchInfo searchInfo = new SearchInfo(result.Result.Chapter, result.Result.RelativePath, result.Result.Title, result.Result.LongTitle, result.Result.TopicName, result.Result.BookName, result.Result.Breadcrumb, result.ScoreOrHits, matchWholeWordsOnly, caseSensitive, searchInTitles);
+					searchInfo.SearchString = result.SearchString;
+					searchInfo.SearchTerms = result.SearchTerms.ToList<string>();
 					searchInfoList.Add(searchInfo);
 				}
 			}
