@@ -231,13 +231,13 @@ public class BrowserContextMenu : ContextMenu
 		// one leaves it out.
 		if (element != null && element.Name != null && element.Name.ToUpper().Equals("A"))
 		{
-			string attribute = element.GetAttribute("href");
-			if (attribute != null)
+			string href = element.GetAttribute("href");
+			if (href != null)
 			{
 				// Absolute http and https links get the open-in-browser caption. Any other href
 				// keeps the open-in-new-tab caption, reset here because the item is reused between
 				// calls.
-				if (attribute.StartsWith("http://") || attribute.StartsWith("https://"))
+				if (href.StartsWith("http://") || href.StartsWith("https://"))
 				{
 					openLinkInNewTab.Text = HelpViewerControlStrings.OpenLinkInBrowser;
 				}
