@@ -191,8 +191,7 @@ namespace NewGenViewerMVC.Models
         public string GetLongTitle(string bindingID)
         {
             var binding = FindBinding(bindingID);
-            // The cast assumes the matching binding is a PageBinding.
-            return binding != null ? ((PageBinding)binding).LongTitle ?? binding.BindingID : bindingID;
+            return binding != null ? binding.LongTitle ?? binding.BindingID : bindingID;
         }
     }
 }

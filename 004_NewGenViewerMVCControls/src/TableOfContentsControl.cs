@@ -153,9 +153,8 @@ namespace NewGenViewerMVC.Controls
 
         public TreeNode FindNode(string pageLocation)
         {
-            // Every node's binding is cast to PageBinding, so any other binding type throws here;
-            // returns null when no page matches.
-            return helpViewerTreeView.FlattenedNodes.Where(x => ((PageBinding)x.Binding).PageLocation == pageLocation).FirstOrDefault();
+            // Returns null when no page matches.
+            return helpViewerTreeView.FlattenedNodes.Where(x => x.Binding.PageLocation == pageLocation).FirstOrDefault();
         }
 
         public void RestoreHiddenBindings()
@@ -226,7 +225,7 @@ namespace NewGenViewerMVC.Controls
             // if there are children, the next node is the first child
             if (currentNode.Nodes.Count > 0)
             {
-                TreeNode nextNode = (TreeNode)currentNode.Nodes.FirstOrDefault();
+                TreeNode nextNode = currentNode.Nodes.FirstOrDefault();
                 if (nextNode != null)
                 {
                     return nextNode;

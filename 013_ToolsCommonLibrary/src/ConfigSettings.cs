@@ -176,7 +176,7 @@ namespace ToolsCommonLibrary
 			}
 			set
 			{
-				settingsMap["FullName"] = (string) value;
+				settingsMap["FullName"] = value;
 			}
 		}
 

@@ -58,7 +58,7 @@ namespace NewGenViewerMVC.Models.Settings
                 if (!favorites.Contains(kvPair.Key))
                 {
                     favorites.Add(kvPair.Key);
-                    favoritesNames.Add((string) kvPair.Value);
+                    favoritesNames.Add(kvPair.Value);
                 }
             }
             StoreFavorites();

@@ -636,7 +636,7 @@ namespace NewGenViewerMVC.Views.Controllers
             foreach (KeyValuePair<string, string> pair in annotationsSettingsModel.GetAnnotations())
             {
                 // Only the first binding with this file name is used when several share the name.
-                PageBinding tvb = tocModel.FindBindingByFileName(pair.Key).FirstOrDefault() as PageBinding;
+                PageBinding tvb = tocModel.FindBindingByFileName(pair.Key).FirstOrDefault();
 
                 // it is possible for the file with the annotation to not be in the toc model if it is static
 
@@ -659,7 +659,7 @@ namespace NewGenViewerMVC.Views.Controllers
             }
             foreach (var pair in annotationsSettingsModel.GetPageAnnotations())
             {
-                PageBinding tvb = tocModel.FindBindingByFileName(pair.Key).FirstOrDefault() as PageBinding;
+                PageBinding tvb = tocModel.FindBindingByFileName(pair.Key).FirstOrDefault();
                 if (tvb == null)
                 {
                     tvb = StaticPage.GetStaticPage(pair.Key);
