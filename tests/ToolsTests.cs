@@ -61,6 +61,16 @@ namespace NewGenViewer.Tests
             Assert.Equal(2, lines.Length);
             Assert.EndsWith(" -\tone", lines[0]);
             Assert.EndsWith(" -\ttwo", lines[1]);
+
+            // Without append a logger starts the file afresh, then keeps each line it writes.
+            var logger = new Logger(false, file, false);
+            logger.WriteLine("three");
+            logger.WriteLine("four");
+            var safeLogger = new FileSafeLogger(false, file + ".safe", false);
+            safeLogger.WriteLine("three");
+            safeLogger.WriteLine("four");
+            Assert.Equal(2, File.ReadAllLines(file).Length);
+            Assert.Equal(2, File.ReadAllLines(file + ".safe").Length);
         }
 
         private class UpperProcessor : IMessageServerProcessor
@@ -139,12 +149,12 @@ namespace NewGenViewer.Tests
             {
                 writer.Create(stream, new XmlWriterSettings { OmitXmlDeclaration = true, CloseOutput = false });
                 writer.WriteStartElement("a");
-                writer.WriteAttributeString("b", "caf\u00e9");
+                writer.WriteAttributeString("b", "caf\u00e9 & \"co\"");
                 writer.WriteElementString("c", "caf\u00e9");
                 writer.WriteEndElement();
                 writer.Flush();
             }
-            Assert.Equal("<a b=\"caf&amp;#233;\"><c>caf\u00e9</c></a>", new UTF8Encoding(false).GetString(stream.ToArray()).TrimStart('\uFEFF'));
+            Assert.Equal("<a b=\"caf&#233; &amp; &quot;co&quot;\"><c>caf\u00e9</c></a>", new UTF8Encoding(false).GetString(stream.ToArray()).TrimStart('\uFEFF'));
         }
 
         [Fact]
@@ -200,6 +210,10 @@ namespace NewGenViewer.Tests
             Assert.Equal(2, db.UpdateTableRow("Tool", row, new Hashtable { { "Owner", "cy" } })["ID"]);
             Assert.Equal("ann", db.Select("Tool", new Hashtable { { "ID", 1 } }).Single()["OWNER"]);
 
+            // A star stands for any run of characters, none included; the rest matches as it is, whole.
+            Assert.Single(db.Select("Tool", new Hashtable { { "Name", "viewer*" } }));
+            Assert.Empty(db.Select("Tool", new Hashtable { { "Name", "*dex" } }));
+            Assert.Empty(db.Select("Tool", new Hashtable { { "Name", new object[] { "LIKE", "v.ew*" } } }));
             db.DeleteTableRow("Tool", new Hashtable { { "Name", "view*" } });
             Assert.Equal(new[] { "indexer" }, db.SelectDistinct("Tool", "Name"));
         }

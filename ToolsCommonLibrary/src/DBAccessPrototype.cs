@@ -119,7 +119,7 @@ namespace ToolsCommonLibrary
                     string sVal = whereClause[key] as string;
                     if (sVal != null && sVal.Contains("*"))
                     {
-                        Regex r = new Regex("^" + sVal.Replace("*", ".[^\\n]*"));
+                        Regex r = new Regex("^" + Regex.Escape(sVal).Replace("\\*", "[^\\n]*") + "$");
                         if (!r.IsMatch((string)htdatarec[key.ToUpper()] ?? ""))
                         {
                             deleterec = false;
@@ -222,7 +222,7 @@ namespace ToolsCommonLibrary
                             switch (compArray[0] as string)
                             {
                                 case "LIKE":
-                                    Regex r = new Regex("^" + compArray[1].ToString().Replace("*", ".[^\\n]*"));
+                                    Regex r = new Regex("^" + Regex.Escape(compArray[1].ToString()).Replace("\\*", "[^\\n]*") + "$");
                                     if (!r.IsMatch((string)hTable[key.ToUpper()]))
                                     {
                                         match = false;
@@ -342,7 +342,7 @@ namespace ToolsCommonLibrary
                         }
                         else if (s != null && s.Contains("*"))
                         {
-                            Regex r = new Regex("^" + s.Replace("*", ".[^\\n]*" ));
+                            Regex r = new Regex("^" + Regex.Escape(s).Replace("\\*", "[^\\n]*") + "$");
                             if (!r.IsMatch((string)val))
                             {
                                 match = false;

@@ -6,6 +6,7 @@ namespace ToolsCommonLibrary
     using System.Xml;
     using System.IO;
     using System.Runtime.InteropServices;
+    using System.Security;
 
     /// <summary>
     /// Wraps an XmlWriter behind IXmlWriter. Create must be called first; before that, every member
@@ -55,9 +56,10 @@ namespace ToolsCommonLibrary
 
         #endregion
         /// <summary>
-        /// Used only for attribute values. Characters above 127 become "&amp;#N;" text, for example
-        /// 233 becomes "&amp;#233;". NUL characters are dropped. Null or empty gives an empty
-        /// string.
+        /// Used only for attribute values, which are written raw. Characters above 127 become
+        /// "&amp;#N;" character references, for example 233 becomes "&amp;#233;"; a character
+        /// outside the Basic Multilingual Plane is left to the writer's encoding. NUL characters
+        /// are dropped. Null or empty gives an empty string.
         /// </summary>
         private string EscapeFormatString(string stringValue)
         {
@@ -66,9 +68,8 @@ namespace ToolsCommonLibrary
 
             foreach (char c in stringValue)
             {
-                // Characters are UTF-16 code units, so a character outside the Basic Multilingual
-                // Plane becomes two references, one per surrogate.
-                if (((int)c) > 127)
+                // Characters are UTF-16 code units: a surrogate has no reference of its own.
+                if (((int)c) > 127 && !char.IsSurrogate(c))
                 {
                     // Convert non-ascii characters into an html entity
                     sb.Append(String.Format("&#{0};", ((int)c)));
@@ -98,14 +99,22 @@ namespace ToolsCommonLibrary
             _writer.WriteStartDocument(standalone);
         }
 
+        /// <summary>
+        /// The markup characters are escaped before the character references are made, and the
+        /// result is written raw, so the writer does not escape the references again.
+        /// </summary>
         public void WriteAttributeString(string localName, string value)
         {
-            _writer.WriteAttributeString(localName, EscapeFormatString(value));
+            _writer.WriteStartAttribute(localName);
+            _writer.WriteRaw(EscapeFormatString(SecurityElement.Escape(value)));
+            _writer.WriteEndAttribute();
         }
 
         public void WriteAttributeString(string localName, string ns, string value)
         {
-            _writer.WriteAttributeString(localName, ns, EscapeFormatString(value));
+            _writer.WriteStartAttribute(localName, ns);
+            _writer.WriteRaw(EscapeFormatString(SecurityElement.Escape(value)));
+            _writer.WriteEndAttribute();
         }
 
         public void WriteStartElement(string name)

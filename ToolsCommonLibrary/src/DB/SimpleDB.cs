@@ -188,8 +188,10 @@ namespace ToolsCommonLibrary.DB
         /// characters that could cause bad SQL or even SQL injection.  
         /// Use this method whenever a query string is user defined.
         /// Pass in the raw format as the first argument normally, then follow with an equal amount of "user entered" values.  
+        /// Each place holder must stand inside single quotes: escaping keeps a value inside a quoted
+        /// literal, and does not make an identifier or a bare number safe.
         /// For Example:
-        /// SimpleDB.Format("SELECT {0} from {1}", column, table)
+        /// SimpleDB.Format("SELECT * FROM Note WHERE Text = '{0}'", text)
         /// </summary>
         /// <param name="format">a standard c# string format, with {0} place holders</param>
         /// <param name="args">a list of strings to act as the arguments</param>

@@ -19,8 +19,7 @@ namespace ToolsCommonLibrary.Logging
         {
             this.filename = filename;
             this.verbose = verbose;
-            // Create truncates on every write, so with append false the file holds only the latest
-            // line.
+            // With append false, the first write truncates the file and later writes append.
             this.fileMode = append ? System.IO.FileMode.Append : System.IO.FileMode.Create;
         }
 
@@ -82,6 +81,7 @@ namespace ToolsCommonLibrary.Logging
                     {
                         sw.WriteLine(lineToWrite);
                     }
+                    fileMode = FileMode.Append;
                 }
                 finally
                 {

@@ -51,12 +51,13 @@ namespace ToolsCommonLibrary.Logging
                 lock (fileLock)
                 {
                     CreateDirectoryForLogFile();
-                    // The file is opened and closed for every line. With append false, each call
-                    // recreates it, so only the latest line remains.
+                    // The file is opened and closed for every line. With append false, the first
+                    // call recreates it and later calls add to it.
                     using (StreamWriter sw = new StreamWriter(filename, append))
                     {
                         sw.WriteLine(line);
                     }
+                    append = true;
                 }
             }
         }
