@@ -78,6 +78,15 @@ namespace NewGenViewer.Tests
         }
 
         [Fact]
+        public void Search_TakesOrBetweenWordsAndAnUnclosedQuote()
+        {
+            var engine = index.Engine();
+            Assert.Equal(new[] { "help/fluid/beam.html", "help/mech/pump.html" }, Paths(engine.Search("beam OR tank")));
+            Assert.Equal(new[] { "help/fluid/beam.html", "help/mech/pump.html" }, Paths(engine.Search("Beam OR tank", caseSensitive: true)));
+            Assert.Equal(new[] { "help/fluid/valve.html", "help/mech/pump.html" }, Paths(engine.Search("\"pump")));
+        }
+
+        [Fact]
         public void Search_KeepsHyphenatedWordsWhole()
         {
             var engine = index.Engine();
@@ -102,12 +111,21 @@ namespace NewGenViewer.Tests
             page.RefreshContentFromFile(index.HelpDir);
             string snippet = index.Engine().GetSnippet(page.Content.ToLower(), "pump", false, false, false, page.Content);
             Assert.Contains("<span style='font-weight:bold;'>Pump</span> moves water", snippet);
+            // Content with no match is sent back encoded, as the highlighted fragments are.
+            Assert.Equal("a &lt;b&gt; tag", index.Engine().GetSnippet("a <b> tag", "pump", false, false, false, "a <b> tag"));
         }
 
         [Fact]
         public void AutoCompleteSuggestions_CompleteAPrefix()
         {
             Assert.Contains("valve", new AutoCompleteSuggestions(index.AutoDir).getSimilarWords("Val", 5));
+
+            // The word in most pages comes first.
+            string popular = Path.Combine(index.Root, "popular");
+            var files = new[] { "pump", "pumping", "pumping" }.Select((word, i) => new HelpFile("p" + i + ".html", "P", "1", word, "T", "B", "P")).ToList();
+            new HelpViewerIndex(Path.Combine(popular, "LuceneIndex")).AddOrUpdateContent(files, 16);
+            new AutoCompleteIndex(Path.Combine(popular, "AutoCompleteIndex"), LuceneVersion.LUCENE_30).BuildAutoCompleteForIndex(Path.Combine(popular, "LuceneIndex"), "ContentCI", 16);
+            Assert.Equal(new[] { "pumping", "pump" }, new AutoCompleteSuggestions(Path.Combine(popular, "AutoCompleteIndex")).getSimilarWords("pum", 5));
         }
 
         [Fact]

@@ -418,16 +418,24 @@ namespace HelpViewer.LuceneIndex
 
                     terms = listTerms.ToArray();
                 }
+                else
+                {
+                    // An unclosed quote or group matches nothing, so its words are searched as
+                    // ordinary terms.
+                    terms = (term.Replace(" ", wcard + " ") + wcard).Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+                }
 
             }
             else
             {
-                term = term.Replace(" OR ", " || ");
+                // OR was lowercased with the rest of a case-insensitive term.
+                term = term.Replace(searchAttributes.CaseSensitive ? " OR " : " or ", " || ");
 
-                // Example: "foo bar" with prefix matching becomes "foo*" and "bar*". Runs of
-                // spaces leave no empty entries.
+                // Example: "foo bar" with prefix matching becomes "foo*" and "bar*", and
+                // "foo || bar" becomes "foo* || bar*". Runs of spaces leave no empty entries.
                 terms = (term
                 .Replace(" ", wcard + " ") + wcard)
+                .Replace("||" + wcard, "||")
                 .Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
             }
 

@@ -117,7 +117,8 @@ namespace LuceneIndex
                     // e.g. "sea" matches the WORDS entry for "search". Input over 20
                     // characters matches nothing.
                     var query = new TermQuery(new Term(GRAMMED_WORDS, term.ToLower()));
-                    var orderBy = new Sort(new SortField(COUNT, SortFieldType.SCORE));
+                    // Most frequent words first: COUNT is read as a number, highest first.
+                    var orderBy = new Sort(new SortField(COUNT, SortFieldType.INT32, true));
                     var topFilterResults = searcher.Search(query, null, maxResults, orderBy);
 
                     terms = topFilterResults.ScoreDocs.Select(doc => reader.Document(doc.Doc).Get(SOURCE_TERM)).ToArray();

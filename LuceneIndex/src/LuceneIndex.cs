@@ -534,10 +534,11 @@ namespace LuceneIndex
                     var tokenStream = analyzer.GetTokenStream("", new StringReader(content));
                     var bestFrag = highlighter.GetBestFragment(tokenStream, mixedCaseContent);
 
-                    //highlighter fails if there are no matches, so we just send the content back as a snippet
+                    //highlighter fails if there are no matches, so we just send the content back as a snippet,
+                    //encoded as the highlighted fragments are
                     //this shoud never happen, given that we are already stipulating that queries without results are not returned
                     if (bestFrag == null)
-                        bestFrag = content.Substring(0, content.Length < 400 ? content.Length : 400);
+                        bestFrag = highlighter.Encoder.EncodeText(content.Substring(0, content.Length < 400 ? content.Length : 400));
 
                     text = bestFrag;
 
