@@ -183,6 +183,42 @@ namespace NewGenViewer.Tests
         }
 
         [Fact]
+        public void Search_AfterTheTOCFilterIsTurnedOffSearchesEveryTopic()
+        {
+            new TOCSettingsModel("v261") { HiddenTOC = new List<string> { "Getting Started" } }.SaveSettings();
+            Start(index: true);
+            controller.SetDefaultSearchSettings(new SearchSettings());
+            controller.Search("pump");
+            Assert.DoesNotContain("Installing", ((WebBrowser)Tabs.SelectedTab.Control).Html);
+            Field<MenuItem>(Field<ConfigurationMenu>(view, "configurationMenu"), "miHideFilteredTopics").PerformClick();
+            controller.Search("pump");
+            Assert.Contains("Installing", ((WebBrowser)Tabs.SelectedTab.Control).Html);
+        }
+
+        [Fact]
+        public void NextAndPreviousNode_StayOnThePageAtTheEndsOfTheTOC()
+        {
+            Start();
+            var toc = Field<TableOfContentsControl>(view, "tocControl");
+            var tree = Field<HelpViewer.ToolkitExtensions.HelpViewerTreeView>(toc, "helpViewerTreeView");
+            toc.SelectNodes(tree.Nodes[0]);
+            view.GoToPrevNode();
+            Assert.Equal("introduction.html", view.CurrentPage);
+            toc.SelectNodes(toc.GetTreeNode(controller.FindBindingByID("help/book1/ch1.html").Single()));
+            view.GoToNextNode();
+            Assert.Equal("help/book1/ch1.html#req", view.CurrentPage);
+            TreeNode last = tree.Nodes.Last();
+            while (last.Nodes.Count > 0)
+            {
+                last = last.Nodes.Last();
+            }
+            toc.SelectNodes(last);
+            string page = view.CurrentPage;
+            view.GoToNextNode();
+            Assert.Equal(page, view.CurrentPage);
+        }
+
+        [Fact]
         public void Bookmarks_AddOnceOpenAndRemove()
         {
             Start();

@@ -818,6 +818,8 @@ namespace NewGenViewerMVC.Views.Controllers
             if (settings == null)
             {
                 settings = searchSettingsModel.DefaultSearchSettings;
+                // The stored default keeps no topics from a search made while the TOC was filtered.
+                settings.FilteredTopics = new List<string>();
             }
             // When the TOC is filtered, search is limited to the top-level set titles that are
             // still visible. This changes the settings object passed in, which may be the stored

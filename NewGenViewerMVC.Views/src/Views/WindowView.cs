@@ -807,7 +807,7 @@ namespace NewGenViewerMVC.Views.Views
         /// </summary>
         public void GoToNextNode()
         {
-            TreeViewBinding binding = tocControl.GetNextNode(tocControl.SelectedNode).Tag as TreeViewBinding;
+            TreeViewBinding binding = tocControl.GetNextNode(tocControl.SelectedNode)?.Tag as TreeViewBinding;
 
             if (binding != null)
             {
@@ -820,7 +820,7 @@ namespace NewGenViewerMVC.Views.Views
         /// </summary>
         public void GoToPrevNode()
         {
-            TreeViewBinding binding = tocControl.GetPrevNode(tocControl.SelectedNode).Tag as TreeViewBinding;
+            TreeViewBinding binding = tocControl.GetPrevNode(tocControl.SelectedNode)?.Tag as TreeViewBinding;
 
             if (binding != null)
             {
