@@ -189,10 +189,10 @@ namespace NewGenViewer.Tests
             Start(index: true);
             controller.SetDefaultSearchSettings(new SearchSettings());
             controller.Search("pump");
-            Assert.DoesNotContain("Installing", ((WebBrowser)Tabs.SelectedTab.Control).Html);
+            Assert.DoesNotContain("Installing", PageText);
             Field<MenuItem>(Field<ConfigurationMenu>(view, "configurationMenu"), "miHideFilteredTopics").PerformClick();
             controller.Search("pump");
-            Assert.Contains("Installing", ((WebBrowser)Tabs.SelectedTab.Control).Html);
+            Assert.Contains("Installing", PageText);
         }
 
         [Fact]
