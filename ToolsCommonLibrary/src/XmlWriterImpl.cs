@@ -105,9 +105,7 @@ namespace ToolsCommonLibrary
         /// </summary>
         public void WriteAttributeString(string localName, string value)
         {
-            _writer.WriteStartAttribute(localName);
-            _writer.WriteRaw(EscapeFormatString(SecurityElement.Escape(value)));
-            _writer.WriteEndAttribute();
+            WriteAttributeString(localName, null, value);
         }
 
         public void WriteAttributeString(string localName, string ns, string value)
